@@ -1,0 +1,16 @@
+using System.Security.Cryptography;
+
+namespace dorleNor.Common.Library
+{
+    public class EDowodSignatureProvider : PKCSSignatureProvider
+    {
+        public EDowodSignatureProvider(string tokenPin, PKCSTokenService service) : base(tokenPin, service)
+        {
+        }
+
+        public override byte[] PrepareInputData(HashAlgorithm hashData)
+        {
+            return hashData.Hash;
+        }
+    }
+}
