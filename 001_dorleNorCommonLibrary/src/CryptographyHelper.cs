@@ -6,43 +6,32 @@ namespace dorleNor.Common.Library
 {
     internal static class CryptographyHelper
     {
-        public static Boolean DecryptAES128(String value, String password, out String errorDesc, out String encryptedContent)
+        #region P1_EDM
+
+        /// <summary>
+        /// Metoda deszyfruje zawartość za pomocą algorytmu AES z siłą klucza 128 bitów.
+        /// Deszyfrowanie implementowane w oparciu o .NET.
+        /// </summary>
+        /// <param name="value">Dane do odszyfrowania (Base64)</param>
+        /// <param name="password">Hasło do algorytmu szyfrującego</param>
+        /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
+        /// <param name="encryptedContent">(zwracany parametr) Dane odszyfrowane</param>
+        /// <returns>
+        /// True - w przypadku powodzenia deszyfrowania
+        /// False - w przypadku błędu deszyfrowania, patrz errorDesc
+        /// </returns>
+        internal static bool DecryptAES128(string value, string password, out string errorDesc, out string encryptedContent)
         {
-            encryptedContent = null;
-            errorDesc = null;
-            
-            try
-            {
-                Byte[] valueAsBytes = Convert.FromBase64String(value);
-                using (var transform = GetAES128Transform(password, true))
-                {
-                    Byte[] decryptedContent = transform.TransformFinalBlock(valueAsBytes, 0, valueAsBytes.Length);
-                    encryptedContent = Encoding.UTF8.GetString(decryptedContent);
-
-                    return true;
-                }
-            }
-            catch (Exception ex)
-            {
-                errorDesc = ex.Message;
-            }            
-
-            return false;
-        }
-
-        public static Boolean EncryptAES128(String value, String password, out String errorDesc, out String decryptedContent)
-        {
-            decryptedContent = null;
-            errorDesc = null;
+            errorDesc = encryptedContent = null;
 
             try
             {
-                Byte[] valueAsBytes = Encoding.UTF8.GetBytes(value);
-                using (var transform = GetAES128Transform(password, false))
-                {
-                    Byte[] decryptedBytes = transform.TransformFinalBlock(valueAsBytes, 0, valueAsBytes.Length);
-                    decryptedContent = Convert.ToBase64String(decryptedBytes);
+                byte[] value2Bytes = Convert.FromBase64String(value);
 
+                using (var transform = GetAES128Transform(password, asDecryptor: true))
+                {
+                    byte[] result = transform.TransformFinalBlock(value2Bytes, 0, value2Bytes.Length);
+                    encryptedContent = Encoding.UTF8.GetString(result);
                     return true;
                 }
             }
@@ -54,24 +43,67 @@ namespace dorleNor.Common.Library
             return false;
         }
 
-        private static ICryptoTransform GetAES128Transform(String password, Boolean asDecryptor)
+        /// <summary>
+        /// Metoda szyfruje zawartość za pomocą algorytmu AES z siłą klucza 128 bitów.
+        /// Szyfrowanie implementowane w oparciu o .NET.
+        /// </summary>
+        /// <param name="value">Dane do zaszyfrowania</param>
+        /// <param name="password">Hasło do algorytmu szyfrującego</param>
+        /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
+        /// <param name="decryptedContent">(zwracany parametr) Dane zaszyfrowane (Base64)</param>
+        /// <returns>
+        /// True - w przypadku powodzenia szyfrowania
+        /// False - w przypadku błędu szyfrowania, patrz errorDesc
+        /// </returns>
+        internal static bool EncryptAES128(string value, string password, out string errorDesc, out string decryptedContent)
         {
-            Byte[] EncryptionKey = new Byte[16];
-            Byte[] IV = new Byte[16];
-            Byte[] hash = new Byte[0];
+            errorDesc = decryptedContent = null;
 
-            using (SHA256 sha256 = SHA256.Create())
+            try
             {
-                hash = sha256.ComputeHash(Encoding.GetEncoding(1250).GetBytes(password));
-            }
-            Buffer.BlockCopy(hash, 0, EncryptionKey, 0, 16);
+                byte[] value2Bytes = Encoding.UTF8.GetBytes(value);
 
-            using (Aes aesProvider = Aes.Create())
+                using (var transform = GetAES128Transform(password, asDecryptor: false))
+                {
+                    byte[] result = transform.TransformFinalBlock(value2Bytes, 0, value2Bytes.Length);
+                    decryptedContent = Convert.ToBase64String(result);
+                    return true;
+                }
+            }
+            catch (Exception ex)
+            {
+                errorDesc = ex.Message;
+            }
+
+            return false;
+        }
+
+        /// <summary>
+        /// Metoda zwraca obiekt umożliwiający szyfrowanie/deszyfrowanie zgodnie z algorytmem AES z 128 bitowym kluczem.
+        /// Klucz to pierwsze 16 bajtów skrótu SHA256 hasła, wektor IV jest zerowy.
+        /// </summary>
+        /// <param name="password">Hasło, z którego zostanie wyznaczony klucz do szyfrowania/deszyfrowania</param>
+        /// <param name="asDecryptor">True jeśli decryptor, False jeśli encryptor</param>
+        private static ICryptoTransform GetAES128Transform(string password, bool asDecryptor)
+        {
+            byte[] key = new byte[16];
+            byte[] iv = new byte[16];
+            byte[] aesPassword = new byte[0];
+
+            using (var sha256 = SHA256.Create())
+            {
+                aesPassword = sha256.ComputeHash(Encoding.GetEncoding(1250).GetBytes(password));
+            }
+
+            Buffer.BlockCopy(aesPassword, 0, key, 0, 16);
+            using (Aes aes = Aes.Create())
             {
                 return asDecryptor
-                    ? aesProvider.CreateDecryptor(EncryptionKey, IV)
-                    : aesProvider.CreateEncryptor(EncryptionKey, IV);
+                    ? aes.CreateDecryptor(key, iv)
+                    : aes.CreateEncryptor(key, iv);
             }
         }
+
+        #endregion P1_EDM
     }
 }

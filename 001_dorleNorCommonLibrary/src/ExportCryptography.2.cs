@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 
 namespace dorleNor.Common.Library
 {
-    public class ExportCryptography
+    public partial class ExportCryptography
     {
         #region P1_EDM
 

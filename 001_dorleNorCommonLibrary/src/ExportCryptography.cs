@@ -3,64 +3,8 @@ using System.Runtime.InteropServices;
 
 namespace dorleNor.Common.Library
 {
-    public class ExportCryptography
+    public partial class ExportCryptography
     {
-        static Logger logger = Logger.GetInstance(Config.Instance);
-
-        /// <summary>
-        /// Szyfrowanie podanej treści (content) algorytmem AES-128 z użyciem podanego hasła (password).
-        /// </summary>
-        /// <param name="content">Tekst do zaszyfrowania, nie musi być w Bazie64</param>
-        /// <param name="password">Hasło do szyfrowania, użycie algorytmu SHA256</param>
-        /// <param name="errorDesc">Komunikat błędu</param>
-        /// <param name="encryptedContent">Zaszyfrowany tekst zwracany w Base64</param>
-        /// <returns>Status szyfrowania</returns>
-        public static Boolean EncryptAES128(
-            [MarshalAs(UnmanagedType.LPWStr)] String content,
-            [MarshalAs(UnmanagedType.LPWStr)] String password,
-            [MarshalAs(UnmanagedType.LPWStr)] out String errorDesc,
-            [MarshalAs(UnmanagedType.LPWStr)] out String encryptedContent)
-        {
-            logger.WriteFuncIn("SzyfrujAES128");
-            logger.WriteInParam("content", content);
-            logger.WriteInParamAsSHA256("password", password);
-
-            Boolean returnValue = CryptographyHelper.EncryptAES128(content, password, out errorDesc, out encryptedContent);
-
-            logger.WriteOutParam("errorDesc", errorDesc);
-            logger.WriteOutParam("encryptedContent", encryptedContent);
-            logger.WriteFuncOut("SzyfrujAES128", returnValue);
-
-            return returnValue;
-        }
-
-        /// <summary>
-        /// Deszyfrowanie podanej treści (content) algorytmem AES-128 z użyciem podanego hasła (password).
-        /// </summary>
-        /// <param name="content">Tekst do deszyfrowania, musi być w Base64</param>
-        /// <param name="password">Hasło do deszyfrowania, użycie algorytmu SHA256</param>
-        /// <param name="errorDesc">Komunikat błędu</param>
-        /// <param name="decryptedContent">Odszyfrowany tekst</param>
-        /// <returns>Status deszyfrowania</returns>
-        public static Boolean DecryptAES128(
-            [MarshalAs(UnmanagedType.LPWStr)] String content,
-            [MarshalAs(UnmanagedType.LPWStr)] String password,
-            [MarshalAs(UnmanagedType.LPWStr)] out String errorDesc,
-            [MarshalAs(UnmanagedType.LPWStr)] out String decryptedContent)
-        {
-            logger.WriteFuncIn("DeszyfrujAES128");
-            logger.WriteInParam("content", content);
-            logger.WriteInParamAsSHA256("password", password);
-
-            Boolean returnValue = CryptographyHelper.DecryptAES128(content, password, out errorDesc, out decryptedContent);
-
-            logger.WriteOutParam("errorDesc", errorDesc);
-            logger.WriteOutParam("decryptedContent", decryptedContent);
-            logger.WriteFuncOut("DeszyfrujAES128", returnValue);
-
-            return returnValue;
-        }
-
         /// <summary>
         /// Szyfruje podaną treść (content) podanym kluczem publicznym (publicKey). Używany jest podany algorytm szyfrowania (algorithm).
         /// </summary>

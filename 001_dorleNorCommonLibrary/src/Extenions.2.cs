@@ -4,7 +4,7 @@ using Org.BouncyCastle.Math;
 
 namespace dorleNor.Common.Library
 {
-    public static class Extenions
+    public static partial class Extenions
 	{
 		public static Uri Combine(this Uri uri, params string[] paths)
 		{
