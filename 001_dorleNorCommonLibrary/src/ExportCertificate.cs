@@ -163,7 +163,7 @@ namespace dorleNor.Common.Library
             logger.WriteOutParam(nameof(errorDesc), errorDesc);
             // The finished bundle is logged only as a hash because it is built from the private
             // key.
-            logger.WriteInParamAsSHA256(nameof(completeCert), completeCert);
+            logger.WriteOutParamAsSHA256(nameof(completeCert), completeCert);
 
             errorDesc = Utils.Uft82Ansi(errorDesc);
             completeCert = Utils.Uft82Ansi(completeCert);

@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
+
+namespace dorleNor.Common.Library
+{
+    /// <summary>
+    /// Odczyt certyfikatów i kluczy oraz weryfikacja łańcucha certyfikacji.
+    /// </summary>
+    public static class CertificateHelper
+    {
+        /// <summary>
+        /// Usuwa nagłówki PEM (-----BEGIN ...----- / -----END ...-----) i białe znaki, zostawiając sam Base64.
+        /// </summary>
+        public static string RemovePublicKeyHeaders(string publicKey)
+        {
+            return Regex.Replace(Regex.Replace(publicKey ?? string.Empty, "-----(BEGIN|END)[^-]*-----", string.Empty), @"\s", string.Empty);
+        }
+
+        /// <summary>
+        /// Wczytuje certyfikat (PKCS#12 lub sam certyfikat). Zwraca null i opis błędu w errorDesc, gdy się nie uda
+        /// lub gdy wymagany jest klucz prywatny, a certyfikat go nie ma. Klucz pobierany jest przez GetRSAPrivateKey /
+        /// GetECDsaPrivateKey, które obsługują każdą funkcję skrótu (shaHash), więc nie trzeba zmieniać dostawcy.
+        /// </summary>
+        public static X509Certificate2 ReadCertificate(byte[] certFileRaw, string password, ref string errorDesc, bool exportable, bool withPrivateKey, int shaHash)
+        {
+            try
+            {
+                var flags = exportable ? X509KeyStorageFlags.Exportable : X509KeyStorageFlags.DefaultKeySet;
+                var cert = new X509Certificate2(certFileRaw, password, flags);
+                if (withPrivateKey && !cert.HasPrivateKey)
+                {
+                    errorDesc = "Certyfikat nie zawiera klucza prywatnego.";
+                    return null;
+                }
+
+                return cert;
+            }
+            catch (Exception ex)
+            {
+                errorDesc = "Błąd odczytu certyfikatu: " + ex.Message;
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Sprawdza, czy certyfikat (certificate) ma łańcuch certyfikacji prowadzący do wskazanego certyfikatu wystawcy (caCertificate).
+        /// Przy negatywnej weryfikacji rzuca CheckTrustCertException.
+        /// </summary>
+        public static bool CheckTrustCert(X509Certificate2 caCertificate, X509Certificate2 certificate, X509VerificationFlags verificationFlags)
+        {
+            using (var chain = new X509Chain())
+            {
+                chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+                chain.ChainPolicy.VerificationFlags = verificationFlags | X509VerificationFlags.AllowUnknownCertificateAuthority;
+                chain.ChainPolicy.ExtraStore.Add(caCertificate);
+
+                if (!chain.Build(certificate))
+                {
+                    throw new CheckTrustCertException(string.Join("; ", chain.ChainStatus.Select(x => x.StatusInformation.Trim())));
+                }
+
+                if (!chain.ChainElements.Cast<X509ChainElement>().Any(x => x.Certificate.Thumbprint == caCertificate.Thumbprint))
+                {
+                    throw new CheckTrustCertException($"Certyfikat '{certificate.Subject}' nie został wystawiony przez '{caCertificate.Subject}'.");
+                }
+
+                return true;
+            }
+        }
+
+        /// <summary>
+        /// Jak CheckTrustCert, ale zamiast wyjątku zwraca false z opisem w errorDesc.
+        /// </summary>
+        public static bool CheckTrustCertWithoutException(X509Certificate2 caCertificate, X509Certificate2 certificate, out string errorDesc, X509VerificationFlags verificationFlags)
+        {
+            errorDesc = null;
+            try
+            {
+                return CheckTrustCert(caCertificate, certificate, verificationFlags);
+            }
+            catch (Exception ex)
+            {
+                errorDesc = ex.Message;
+                return false;
+            }
+        }
+    }
+}
