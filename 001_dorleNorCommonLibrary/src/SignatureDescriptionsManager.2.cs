@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 
 namespace dorleNor.Common.Library
 {
-    public static class SignatureDescriptionsManager
+    public static partial class SignatureDescriptionsManager
     {
         private static bool alghoritmLoaded = false;
 

@@ -4,11 +4,12 @@
  * signature methods by URI.
  */
 using System.Collections.Generic;
+using System.Deployment.Internal.CodeSigning;
 using System.Security.Cryptography;
 
 namespace dorleNor.Common.Library
 {
-	public static class SignatureDescriptionsManager
+	public static partial class SignatureDescriptionsManager
 	{
 		/// <summary>
 		/// Holds one flag per supported algorithm; a true entry makes later calls skip

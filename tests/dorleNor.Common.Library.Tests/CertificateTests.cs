@@ -16,7 +16,7 @@ namespace dorleNor.Common.Library.Tests
 {
     public class CertificateTests
     {
-        private static (string privateKey, string certificate) TlsPair(string subject)
+        internal static (string privateKey, string certificate) TlsPair(string subject)
         {
             Assert.True(ExportCertificate.GenerateTLSKeyPair(2048, 30, subject, out string errorDesc, out string privateKey, out string certificate), errorDesc);
             return (privateKey, certificate);
