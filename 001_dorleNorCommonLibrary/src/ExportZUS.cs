@@ -117,7 +117,7 @@ namespace dorleNor.Common.Library
             logger.WriteInParamAsSHA256("password", password);
             bool result;
             // Both branches take the same certificate and password, but only the C# path takes
-            // ZUS_XADES_SHA and addVerifySignByDefault.
+            // ZUS_XADES_SHA and addXmlDeclaration.
             if (!Config.Instance.ZUSSignByJava)
             {
                 logger.WriteInfo("Tryb c#");
@@ -126,8 +126,8 @@ namespace dorleNor.Common.Library
                                          xpath: xpath,
                                          certFileRaw: certFileRaw,
                                          password: password,
-                                         digestMethodInt: ZUS_XADES_SHA,
-                                         addVerifySignByDefault: true,
+                                         shaHash: ZUS_XADES_SHA,
+                                         addXmlDeclaration: true,
                                          errorDesc: out errorDesc);
             }
             else
@@ -169,8 +169,8 @@ namespace dorleNor.Common.Library
                                          password: password,
                                          withVerifySign: withVerifySign,
                                          returnOnlyDigitialSign: returnOnlyDigitialSign,
-                                         digestMethodInt: ZUS_XADES_SHA,
-                                         addVerifySignByDefault: true,
+                                         shaHash: ZUS_XADES_SHA,
+                                         addXMLDeclaration: true,
                                          errorDesc: out errorDesc,
                                          xmlResult: out xmlResult);
             }
@@ -220,8 +220,8 @@ namespace dorleNor.Common.Library
                                               certFileRaw: certFileRaw,
                                               password: password,
                                               withVerifySign: withVerifySign,
-                                              digestMethodInt: ZUS_XADES_SHA,
-                                              addVerifySignByDefault: true,
+                                              shaHash: ZUS_XADES_SHA,
+                                              addXmlDeclaration: true,
                                               errorDesc: out errorDesc,
                                               xmlResult: out xmlResult);
             }

@@ -120,11 +120,24 @@ namespace dorleNor.Common.Library
         /// </summary>
         public static bool ValidationSign(string xml, out string errorDesc, bool addVerifySignByDefault = true, Func<X509Certificate2, string> certificateCheck = null)
         {
-            errorDesc = null;
             try
             {
                 var document = new XmlDocument { PreserveWhitespace = true };
                 document.LoadXml(xml);
+                return ValidationSign(document, out errorDesc, addVerifySignByDefault, certificateCheck);
+            }
+            catch (Exception ex)
+            {
+                errorDesc = "Błąd weryfikacji podpisu: " + ex.Message;
+                return false;
+            }
+        }
+
+        public static bool ValidationSign(XmlDocument document, out string errorDesc, bool addVerifySignByDefault = true, Func<X509Certificate2, string> certificateCheck = null)
+        {
+            errorDesc = null;
+            try
+            {
                 var signatures = document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
                 if (signatures.Count == 0)
                 {

@@ -19,7 +19,7 @@ namespace dorleNor.Common.Library.Tests
         /// <summary>
         /// Checks every signature with the framework's SignedXml and the certificate from KeyInfo.
         /// </summary>
-        private static bool Verifies(XmlDocument document)
+        internal static bool Verifies(XmlDocument document)
         {
             var signatures = document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
             Assert.NotEqual(0, signatures.Count);
