@@ -33,6 +33,30 @@ namespace dorleNor.Common.Library
         #endregion Zmienne prywatne
 
         /// <summary>
+        /// Certyfikat z kluczem prywatnym (PKCS#12) do podpisu; null i opis błędu w errorDesc, gdy się nie uda.
+        /// </summary>
+        public static X509Certificate2 ReadCertificate(byte[] certFileRaw, string password, ref string errorDesc)
+        {
+            return CertificateHelper.ReadCertificate(certFileRaw, password, ref errorDesc, true, true, 1);
+        }
+
+        /// <summary>
+        /// Certyfikat podany w Base64; withPrivateKey wymaga klucza prywatnego (np. dla certyfikatu klienta TLS).
+        /// </summary>
+        public static X509Certificate2 ReadCertificate(string certBase64, string password, ref string errorDesc, bool withPrivateKey)
+        {
+            try
+            {
+                return CertificateHelper.ReadCertificate(Convert.FromBase64String(certBase64), password, ref errorDesc, true, withPrivateKey, 1);
+            }
+            catch (FormatException)
+            {
+                errorDesc = "Certyfikat nie jest poprawnym ciągiem Base64.";
+                return null;
+            }
+        }
+
+        /// <summary>
         /// Metoda sprawdzająca czy dokument jest podpisany
         /// </summary>
         public static bool IsSignatureExists(string docString)

@@ -9,7 +9,7 @@ namespace dorleNor.Common.Library.Tests
 {
     public class UniversalSignTests
     {
-        private static readonly Lazy<string> P12 = new Lazy<string>(() =>
+        internal static readonly Lazy<string> P12 = new Lazy<string>(() =>
         {
             var pair = CertificateTests.TlsPair("CN=Jan Kowalski,O=dorleNor");
             Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "haslo", pair.certificate, "podpis", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
