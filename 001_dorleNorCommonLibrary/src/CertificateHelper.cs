@@ -99,5 +99,13 @@ namespace dorleNor.Common.Library
                 subject.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.UID).Cast<string>().FirstOrDefault(),
                 subject.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.OU).Cast<string>().FirstOrDefault());
         }
+    
+        /// <summary>
+        /// Certyfikat (PKCS#12) do komunikacji; withPrivateKey wymaga klucza prywatnego.
+        /// </summary>
+        public static X509Certificate2 GetCert(byte[] certFileRaw, string password, ref string errorDesc, bool withPrivateKey)
+        {
+            return ReadCertificate(certFileRaw, password, ref errorDesc, true, withPrivateKey, 1);
+        }
     }
 }

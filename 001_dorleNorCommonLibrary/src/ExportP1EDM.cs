@@ -21,6 +21,7 @@ namespace dorleNor.Common.Library
         /// <param name="errorDesc">Komunikat błędu</param>
         /// <param name="response">Odpowiedź serwera po wysłaniu komunikatu</param>
         /// <returns>Czy komunikat został wysłany i przyjęty do przetwarzania na serwerze</returns>
+        [DllExport(CallingConvention = CallingConvention.Winapi)]
         public static Boolean SendATNALog(
             [MarshalAs(UnmanagedType.LPWStr)] String uri,
             Int32 port,

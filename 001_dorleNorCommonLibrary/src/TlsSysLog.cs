@@ -113,12 +113,4 @@ namespace dorleNor.Common.Library
 			return new string(chars);
 		}
 	}
-
-	public class TLSSysLogException
-		: Exception
-	{
-		public TLSSysLogException(string message) : base(message)
-		{
-		}
-	}
 }
