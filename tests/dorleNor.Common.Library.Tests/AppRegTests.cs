@@ -1,25 +1,110 @@
+using System;
 using System.IO;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace dorleNor.Common.Library.Tests
 {
     public class AppRegTests
     {
+        private static readonly Lazy<X509Certificate2> DeviceCertificate = new Lazy<X509Certificate2>(() =>
+        {
+            var pair = CertificateTests.TlsPair("CN=localhost");
+            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "dev", pair.certificate, "dev", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
+            return new X509Certificate2(Convert.FromBase64String(p12), "dev");
+        });
+
+        /// <summary>
+        /// Runs AppReg's Main on an InstallData file and returns its InstallResult.
+        /// </summary>
+        private static JObject Run(string address, int vendor, string password, bool install, string certificate = null)
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, new JObject
+            {
+                ["ip"] = "10.0.0.1", ["port"] = "80", ["port_s"] = "443", ["mu"] = "scan", ["appname"] = "Skanowanie", ["vu"] = "app",
+                ["devid"] = "D1", ["id"] = "42", ["uuid"] = "u-1", ["l"] = "admin", ["p"] = password, ["devaddr"] = address,
+                ["v"] = vendor, ["ca"] = certificate, ["Install"] = install
+            }.ToString());
+            var output = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(output);
+            try
+            {
+                int rc = (int)typeof(AppReg.models.InstallData).Assembly.EntryPoint.Invoke(null, new object[] { new[] { path } });
+                var result = JObject.Parse(output.ToString());
+                Assert.Equal((bool)result["Result"] ? 0 : 1, rc);
+                return result;
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+        }
+
+        [Theory]
+        [InlineData("epson", 1, "Niepowodzenie konfiguracji urządzenia: unauthorized")]
+        [InlineData("xerox", 0, "The remote server returned an error: (401) Unauthorized.")]
+        [InlineData("hp", 2, "The remote server returned an error: (401) Unauthorized.")]
+        public void RegisterApp_ThenRemoveApp_OnDevice(string vendor, int vendorId, string wrongPasswordMessage)
+        {
+            var device = new Devices.Device(vendor, 18600 + vendorId, "haslo", DeviceCertificate.Value);
+            try
+            {
+                string address = "localhost:" + (18600 + vendorId);
+                string certificate = vendor == "hp" ? CertificateTests.TlsPair("CN=ca").certificate : null;
+                Assert.True((bool)Run(address, vendorId, "haslo", true, certificate)["Result"]);
+                Assert.Single(device.Apps);
+                Assert.Equal(certificate == null ? 0 : 1, device.Certificates.Count);
+
+                Assert.True((bool)Run(address, vendorId, "haslo", false, certificate)["Result"]);
+                Assert.Empty(device.Apps);
+                Assert.Empty(device.Certificates);
+
+                var wrong = Run(address, vendorId, "zle", true);
+                Assert.False((bool)wrong["Result"]);
+                Assert.Equal(wrongPasswordMessage, (string)wrong["Message"]);
+            }
+            finally
+            {
+                device.Stop();
+            }
+
+            Assert.False((bool)Run("localhost:18699", vendorId, "haslo", true)["Result"]);
+        }
+
+        [Fact]
+        public void RegisterApp_ThenRemoveApp_OnBrotherSettingFiles()
+        {
+            string device = Path.Combine(Path.GetDirectoryName(typeof(AppReg.models.InstallData).Assembly.Location), "Tools\\Brother\\SettingCommand", "devices", "127.0.0.5");
+            Directory.CreateDirectory(device);
+            File.WriteAllText(Path.Combine(device, "password"), "haslo");
+            File.WriteAllText(Path.Combine(device, "Setting.json"), "{\"settings\":{\"administrator\":{\"solutions\":{\"solutions_application_entry\":{\"menu\":["
+                + "{\"application_id\":\"\",\"display_name\":\"\",\"url\":\"\",\"argument\":\"\"}]}}},\"network\":{\"certificate\":{\"ca_certificate\":[null]}}}}");
+            string certificate = CertificateTests.TlsPair("CN=ca").certificate;
+
+            Assert.True((bool)Run("127.0.0.5", 5, "haslo", true, certificate)["Result"]);
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(device, "Setting.json")));
+            Assert.Equal("xpressscan_42", (string)settings.SelectToken("settings.administrator.solutions.solutions_application_entry.menu[0].application_id"));
+            Assert.Equal(certificate, File.ReadAllText(Path.Combine(device, "ca_certificate1.bin")));
+
+            Assert.True((bool)Run("127.0.0.5", 5, "haslo", false, certificate)["Result"]);
+            settings = JObject.Parse(File.ReadAllText(Path.Combine(device, "Setting.json")));
+            Assert.Equal("", (string)settings.SelectToken("settings.administrator.solutions.solutions_application_entry.menu[0].application_id"));
+            Assert.False(File.Exists(Path.Combine(device, "ca_certificate1.bin")));
+
+            Assert.StartsWith("Błąd komendy retrieve", (string)Run("127.0.0.5", 5, "zle", true, certificate)["Message"]);
+            Assert.StartsWith("Błąd komendy retrieve", (string)Run("127.0.0.9", 5, "haslo", true, certificate)["Message"]);
+        }
+
         [Fact]
         public void Main_UnsupportedVendor_AnswersFailedInstallResult()
         {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "{\"devaddr\":\"127.0.0.1\",\"v\":7,\"Install\":true}");
-            var output = new StringWriter();
-            System.Console.SetOut(output);
-
-            MethodInfo main = typeof(AppReg.models.InstallData).Assembly.EntryPoint;
-            int rc = (int)main.Invoke(null, new object[] { new[] { path } });
-
-            Assert.Equal(1, rc);
-            Assert.Contains("\"Result\":false", output.ToString());
-            Assert.Contains("LEXMARK", output.ToString());
+            var result = Run("127.0.0.1", 7, "haslo", true);
+            Assert.False((bool)result["Result"]);
+            Assert.Contains("LEXMARK", (string)result["Message"]);
         }
     }
 }

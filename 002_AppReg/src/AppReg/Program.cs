@@ -20,6 +20,18 @@ namespace AppReg
 
             switch (device.Vendor)
             {
+                case DeviceVendor.XEROX:
+                    service = new XeroxService();
+                    break;
+                case DeviceVendor.HP:
+                    service = new HPService();
+                    break;
+                case DeviceVendor.EPSON:
+                    service = new EpsonService();
+                    break;
+                case DeviceVendor.BROTHER:
+                    service = new BrotherService();
+                    break;
                 default:
                     break;
             }
