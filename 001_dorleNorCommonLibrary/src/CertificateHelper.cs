@@ -46,6 +46,25 @@ namespace dorleNor.Common.Library
         }
 
         /// <summary>
+        /// Jak ReadCertificate dla bajtów, z certyfikatem podanym w Base64.
+        /// </summary>
+        public static X509Certificate2 ReadCertificate(string certBase64, string password, ref string errorDesc, bool exportable, bool withPrivateKey, int shaHash)
+        {
+            byte[] certFileRaw;
+            try
+            {
+                certFileRaw = Convert.FromBase64String(certBase64 ?? string.Empty);
+            }
+            catch (FormatException)
+            {
+                errorDesc = "Certyfikat nie jest poprawnym ciągiem Base64.";
+                return null;
+            }
+
+            return ReadCertificate(certFileRaw, password, ref errorDesc, exportable, withPrivateKey, shaHash);
+        }
+
+        /// <summary>
         /// Sprawdza, czy certyfikat (certificate) ma łańcuch certyfikacji prowadzący do wskazanego certyfikatu wystawcy (caCertificate).
         /// Przy negatywnej weryfikacji rzuca CheckTrustCertException.
         /// </summary>
