@@ -20,6 +20,11 @@ namespace dorleNor.Common.Library
 
         public CommonLibraryKonfiguracjaTrybDebug TrybDebug { get; set; }
 
+        /// <summary>
+        /// Adres usług Profilu Zaufanego zamiast adresów z kodu (brak - adresy z kodu).
+        /// </summary>
+        public string AdresUslugPZ { get; set; }
+
         public bool ZUSSignByJava => PodpisZUSPrzezJava == true;
 
         public bool SignWithKIR => PodpisKIR == true;

@@ -8,22 +8,32 @@ namespace dorleNor.Common.Library
     /// </summary>
     internal static class PZUrls
     {
+        /// <summary>
+        /// Z ustawieniem AdresUslugPZ w pliku konfiguracji usługi (tpSigning, tpMultisign) są pod tym adresem.
+        /// </summary>
+        private static string Url(string address)
+        {
+            return Utils.HasValue(Config.Instance.AdresUslugPZ, true)
+                ? Config.Instance.AdresUslugPZ.TrimEnd('/') + address.Substring(address.LastIndexOf('/'))
+                : address;
+        }
+
         public static Dictionary<bool, Dictionary<PZUrlTypes, string>> PZUrlDict = new Dictionary<bool, Dictionary<PZUrlTypes, string>>()
         {
             {
                 false,
                 new Dictionary<PZUrlTypes, string>()
                 {
-                    { PZUrlTypes.Signing, "https://int.pz.gov.pl/pz-services/tpSigning" },
-                    { PZUrlTypes.MultiSign, "https://int.pz.gov.pl/pz-services/tpMultisign" }
+                    { PZUrlTypes.Signing, Url("https://int.pz.gov.pl/pz-services/tpSigning") },
+                    { PZUrlTypes.MultiSign, Url("https://int.pz.gov.pl/pz-services/tpMultisign") }
                 }
             },
             {
                 true,
                 new Dictionary<PZUrlTypes, string>()
                 {
-                    { PZUrlTypes.Signing, "https://pz.gov.pl/pz-services/tpSigning"},
-                    { PZUrlTypes.MultiSign, "https://pz.gov.pl/pz-services/tpMultisign" }
+                    { PZUrlTypes.Signing, Url("https://pz.gov.pl/pz-services/tpSigning")},
+                    { PZUrlTypes.MultiSign, Url("https://pz.gov.pl/pz-services/tpMultisign") }
                 }
             }
         };
