@@ -126,5 +126,40 @@ namespace dorleNor.Common.Library
         {
             return ReadCertificate(certFileRaw, password, ref errorDesc, true, withPrivateKey, 1);
         }
+    
+        /// <summary>
+        /// Dane osoby z certyfikatu podpisu: imię (G lub pierwsze słowo CN), nazwisko (SN lub reszta CN), numer seryjny
+        /// podmiotu (SERIALNUMBER) i - dla numeru PNOPL-... - PESEL z datą urodzenia i płcią.
+        /// </summary>
+        public static bool GetSignedDocUserData(X509Certificate2 certificate, ref string serialNumber, ref string firstName, ref string lastName,
+            ref string PESEL, ref string dateOfBirth, ref char gender, ref string errorDesc)
+        {
+            try
+            {
+                var subject = Org.BouncyCastle.Asn1.X509.X509Name.GetInstance(certificate.SubjectName.RawData);
+                string Value(Org.BouncyCastle.Asn1.DerObjectIdentifier oid) => subject.GetValueList(oid).Cast<string>().FirstOrDefault();
+                string[] commonName = (Value(Org.BouncyCastle.Asn1.X509.X509Name.CN) ?? string.Empty).Split(new[] { ' ' }, 2);
+                firstName = Value(Org.BouncyCastle.Asn1.X509.X509Name.GivenName) ?? commonName[0];
+                lastName = Value(Org.BouncyCastle.Asn1.X509.X509Name.Surname) ?? (commonName.Length > 1 ? commonName[1] : null);
+                serialNumber = Value(Org.BouncyCastle.Asn1.X509.X509Name.SerialNumber);
+                if (serialNumber != null && serialNumber.StartsWith("PNOPL-", StringComparison.OrdinalIgnoreCase))
+                {
+                    PESEL = serialNumber.Substring(6);
+                    var data = Utils.ParsePESEL(PESEL);
+                    if (data != null)
+                    {
+                        dateOfBirth = data.DateOfBirth.ToString("yyyy-MM-dd");
+                        gender = data.Gender;
+                    }
+                }
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errorDesc = "Wystąpił błąd podczas pobierania danych z certyfikatu: " + ex.Message;
+                return false;
+            }
+        }
     }
 }

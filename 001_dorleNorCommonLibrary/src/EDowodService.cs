@@ -57,7 +57,7 @@ namespace dorleNor.Common.Library
                 cert = certInfo.Certificate;
 
                 // załadowanie deskryptorów potrzebnych do podpisu
-                SignatureDescriptionsManager.LoadSignatureDescriptor(SignatureAlgorithm.ECDSA_SHA256);
+                SignatureDescriptionsManager.LoadSignatureDescriptors();
 
                 xmlDocSigned = EDowodXadesHelper.SignEnveloped(xmlDocSigned, certInfo, tokenPin, dowodWrapper, ref errorDesc, SHA_HASH);
 

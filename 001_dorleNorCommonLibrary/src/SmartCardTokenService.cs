@@ -41,7 +41,7 @@ namespace dorleNor.Common.Library
         /// Poszukuje biblioteki PKCS#11 posiadającej slot, na którym odnajdzie się poprawny certyfikat do podpisu kwalifikowanego.
         /// </summary>
         /// <returns>Załadowana biblioteka posiadającą slot, na którym odnaleziono poprawny certyfikat do podpisu kwalifikowanego.</returns>
-        protected override IPkcs11Library GetPkcs11Library(Pkcs11InteropFactories factories, Logger logger, out ISlot tokenSlot)
+        protected override IPkcs11Library GetPkcs11Library(Pkcs11InteropFactories factories, Logger logger, out ISlot tokenSlot, string deviceName = null)
         {
             // Fast path: reuse the driver and slot that worked last time. If that slot no longer
             // has a token, the library is disposed in the finally block and the full search below

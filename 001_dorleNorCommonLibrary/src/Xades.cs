@@ -16,6 +16,7 @@ namespace dorleNor.Common.Library
         public const string XADES_NAMESPACE = "http://uri.etsi.org/01903/v1.3.2#";
         private const string XADES_PREFIX = "xades";
         private const string SIGNED_PROPERTIES_TYPE = "http://uri.etsi.org/01903#SignedProperties";
+        private const string EC_PUBLIC_KEY_OID = "1.2.840.10045.2.1";
 
         /// <summary>
         /// Podpisuje dokument (lub element o referenceUri, gdy podany) i dołącza podpis do elementu głównego.
@@ -23,14 +24,14 @@ namespace dorleNor.Common.Library
         /// </summary>
         public static XmlDocument SignEnveloped(XmlDocument document, X509Certificate2 certificate, int shaHash, string referenceUri)
         {
-            var signedXml = new XadesSignedXml(document)
+            var signedXml = new SignedXmlPKCS(document)
             {
                 SigningKey = (AsymmetricAlgorithm)certificate.GetRSAPrivateKey() ?? certificate.GetECDsaPrivateKey()
             };
             var (signatureMethod, digestMethod) = GetAlgorithms(shaHash, signedXml.SigningKey is ECDsa);
             if (signatureMethod == "http://www.w3.org/2001/04/xmldsig-more#ecdsa-sha256")
             {
-                SignatureDescriptionsManager.LoadSignatureDescriptor(SignatureAlgorithm.ECDSA_SHA256);
+                SignatureDescriptionsManager.LoadSignatureDescriptors();
             }
 
             signedXml.Signature.Id = "Signature-" + Guid.NewGuid();
@@ -147,7 +148,7 @@ namespace dorleNor.Common.Library
 
                 foreach (XmlElement signature in signatures)
                 {
-                    var signedXml = new XadesSignedXml(document);
+                    var signedXml = new SignedXmlPKCS(document);
                     signedXml.LoadXml(signature);
                     X509Certificate2 certificate = null;
                     foreach (var clause in signedXml.KeyInfo)
@@ -164,7 +165,9 @@ namespace dorleNor.Common.Library
                         return false;
                     }
 
-                    if (addVerifySignByDefault && !signedXml.CheckSignature(certificate, true))
+                    if (addVerifySignByDefault && !(certificate.PublicKey.Oid.Value == EC_PUBLIC_KEY_OID
+                        ? signedXml.CheckSignature(new CertificateECDsa(certificate))
+                        : signedXml.CheckSignature(certificate, true)))
                     {
                         errorDesc = "Podpis jest nieprawidłowy.";
                         return false;
@@ -213,30 +216,26 @@ namespace dorleNor.Common.Library
         }
 
         /// <summary>
-        /// SignedXml, który przy podpisywaniu odnajduje elementy (SignedProperties) także w obiektach podpisu,
-        /// zanim podpis trafi do dokumentu.
+        /// Klucz publiczny ECDSA certyfikatu do weryfikacji podpisu (BouncyCastle), także tam, gdzie X509Certificate2
+        /// nie udostępnia kluczy EC. Podpis w postaci r||s, jak w XMLDSig.
         /// </summary>
-        private class XadesSignedXml : SignedXml
+        private class CertificateECDsa : ECDsa
         {
-            public XadesSignedXml(XmlDocument document) : base(document) { }
+            private readonly Org.BouncyCastle.Crypto.ICipherParameters publicKey;
 
-            public override XmlElement GetIdElement(XmlDocument document, string idValue)
+            public CertificateECDsa(X509Certificate2 certificate)
             {
-                var element = base.GetIdElement(document, idValue);
-                if (element != null)
-                {
-                    return element;
-                }
+                publicKey = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.RawData).GetPublicKey();
+            }
 
-                foreach (DataObject dataObject in Signature.ObjectList)
-                {
-                    if (dataObject.GetXml().SelectSingleNode($"//*[@Id='{idValue}']") is XmlElement found)
-                    {
-                        return found;
-                    }
-                }
+            public override byte[] SignHash(byte[] hash) => throw new NotSupportedException();
 
-                return null;
+            public override bool VerifyHash(byte[] hash, byte[] signature)
+            {
+                var signer = new Org.BouncyCastle.Crypto.Signers.ECDsaSigner();
+                signer.Init(false, publicKey);
+                int half = signature.Length / 2;
+                return signer.VerifySignature(hash, new Org.BouncyCastle.Math.BigInteger(1, signature, 0, half), new Org.BouncyCastle.Math.BigInteger(1, signature, half, half));
             }
         }
     }

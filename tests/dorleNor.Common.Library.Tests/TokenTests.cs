@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Xml;
+using Xunit;
+
+namespace dorleNor.Common.Library.Tests
+{
+    /// <summary>
+    /// Signing through PKCS#11 with the SoftHSM2 tokens that tests/make-tokens creates (PIN 1234).
+    /// </summary>
+    public class TokenTests
+    {
+        private const string Module = "/usr/lib/softhsm/libsofthsm2.so";
+
+        private static void UseToken(string name)
+        {
+            string tokens = Path.Combine(Path.GetDirectoryName(typeof(TokenTests).Assembly.Location), "tokens");
+            Environment.SetEnvironmentVariable("SOFTHSM2_CONF", Path.Combine(tokens, name, "softhsm2.conf"));
+        }
+
+        private static XmlDocument Load(string xml)
+        {
+            var document = new XmlDocument { PreserveWhitespace = true };
+            document.LoadXml(xml);
+            return document;
+        }
+
+        [Fact]
+        public void SmartCardlSignDocExport_SignsVerifiably_AndVerificationExportChecksIt()
+        {
+            UseToken("smartcard");
+            Assert.True(ExportSmartCard.SmartCardlSignDocExport("<wniosek><kwota>10</kwota></wniosek>", "1234", true, false, false, out string errorDesc, out string xml), errorDesc);
+            Assert.True(UniversalSignTests.Verifies(Load(xml)));
+
+            Assert.True(ExportSmartCard.SmartCardlSignVerificationExport(xml, false, false, out errorDesc), errorDesc);
+            Assert.False(ExportSmartCard.SmartCardlSignVerificationExport(xml.Replace("<kwota>10", "<kwota>99"), false, false, out errorDesc));
+            Assert.Equal("Podpis jest nieprawidłowy.", errorDesc);
+        }
+
+        [Fact]
+        public void SmartCardSignXMLExport_AndSignDocXPathExport_SignSelectedNode()
+        {
+            UseToken("smartcard");
+            string source = Path.GetTempFileName(), target = Path.GetTempFileName();
+            File.WriteAllText(source, "<r><a>1</a><b>2</b></r>");
+            Assert.True(ExportSmartCard.SmartCardSignXMLExport(source, target, "/r/b", "1234", true, false, out string errorDesc), errorDesc);
+            Assert.Equal("b", Load(File.ReadAllText(target).Substring(File.ReadAllText(target).IndexOf("<b"))).DocumentElement.Name);
+
+            Assert.True(ExportSmartCard.SmartCardSignDocXPathExport("<r><a>1</a><b>2</b></r>", "/r/a", "1234", true, false, out errorDesc, out string xml), errorDesc);
+            var document = Load(xml);
+            Assert.Equal("a", document.DocumentElement.Name);
+            Assert.True(UniversalSignTests.Verifies(document));
+        }
+
+        [Fact]
+        public void SmartCard_WrongPinOrMissingToken_AreReported()
+        {
+            UseToken("smartcard");
+            Assert.False(ExportSmartCard.SmartCardlSignDocExport("<a/>", "9999", true, false, false, out string errorDesc, out _));
+            Assert.Equal("Wystąpił błąd podczas wyliczania podpisu. Nieprawidłowy kod PIN.", errorDesc);
+
+            UseToken("brak");
+            Assert.False(ExportSmartCard.SmartCardlSignDocExport("<a/>", "1234", true, false, false, out errorDesc, out _));
+            Assert.Equal("Brak odpowiedniego sterownika obsługi lub niepodłączone urządzenie do podpisu kwalifikowanego.", errorDesc);
+        }
+
+        [Fact]
+        public void EDowodSignDocExport_SignsWithECKey_VerifiedByOwnCheck()
+        {
+            UseToken("edowod");
+            Assert.True(ExportEDowod.EDowodSignDocExport("<wniosek><kwota>10</kwota></wniosek>", true, false, Module, "1234", null, out string errorDesc, out string xml), errorDesc);
+            Assert.Contains("ecdsa-sha256", xml);
+            Assert.True(ExportSmartCard.SmartCardlSignVerificationExport(xml, false, false, out errorDesc), errorDesc);
+            Assert.False(ExportSmartCard.SmartCardlSignVerificationExport(xml.Replace("<kwota>10", "<kwota>99"), false, false, out errorDesc));
+
+            Assert.False(ExportEDowod.EDowodSignDocExport("<a/>", true, false, Module, "0000", null, out errorDesc, out _));
+            Assert.Equal("Wystąpił błąd podczas wyliczania podpisu. Nieprawidłowy kod PIN.", errorDesc);
+        }
+
+        [Fact]
+        public void EDowodSignXMLExport_AndSignDocXPathExport_SignSelectedNode()
+        {
+            UseToken("edowod");
+            string source = Path.GetTempFileName(), target = Path.GetTempFileName();
+            File.WriteAllText(source, "<r><a>1</a><b>2</b></r>");
+            Assert.True(ExportEDowod.EDowodSignXMLExport(source, target, "/r/b", Module, "1234", null, out string errorDesc), errorDesc);
+            Assert.True(ExportSmartCard.SmartCardlSignVerificationExport(File.ReadAllText(target), false, false, out errorDesc), errorDesc);
+
+            Assert.True(ExportEDowod.EDowodSignDocXPathExport("<r><a>1</a><b>2</b></r>", "/r/a", true, Module, "1234", null, out errorDesc, out string xml), errorDesc);
+            Assert.Equal("a", Load(xml.Substring(xml.IndexOf("<a"))).DocumentElement.Name);
+        }
+
+        [Fact]
+        public void EDowodGetUserDataExport_ReturnsHolderFromToken()
+        {
+            UseToken("edowod");
+            Assert.True(ExportEDowod.EDowodGetUserDataExport("Oświadczam, że dane są prawdziwe.", false, Module, "1234", null,
+                out string serialNumber, out string firstName, out string lastName, out string pesel, out string dateOfBirth, out char gender, out string errorDesc), errorDesc);
+            Assert.Equal(("PNOPL-02270803624", "Anna", "Nowak", "02270803624", "2002-07-08", 'K'), (serialNumber, firstName, lastName, pesel, dateOfBirth, gender));
+        }
+    }
+}
