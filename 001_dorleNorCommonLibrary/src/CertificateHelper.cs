@@ -112,7 +112,7 @@ namespace dorleNor.Common.Library
         /// </summary>
         public static (string thumbprint, string serialNumber, string subject, string issuer, string validFrom, string validTo, string accountId, string licenceId) GetCertBaseData(X509Certificate2 certificate)
         {
-            var subject = new Org.BouncyCastle.Asn1.X509.X509Name(certificate.SubjectName.Name);
+            var subject = Org.BouncyCastle.Asn1.X509.X509Name.GetInstance(certificate.SubjectName.RawData);
             return (certificate.Thumbprint, certificate.SerialNumber, certificate.Subject, certificate.Issuer,
                 certificate.NotBefore.ToString("yyyy-MM-dd HH:mm:ss"), certificate.NotAfter.ToString("yyyy-MM-dd HH:mm:ss"),
                 subject.GetValueList(Org.BouncyCastle.Asn1.X509.X509Name.UID).Cast<string>().FirstOrDefault(),

@@ -21,8 +21,6 @@ namespace dorleNor.Common.Library
     /// </summary>
     internal static class CertificateService
     {
-        private const string DATE_PATTERN = "yyyy-MM-dd HH:mm:ss";
-
         public static bool GenerateKeyPair(int keySize, out string errorDesc, out string privateKey, out string publicKey)
         {
             errorDesc = privateKey = publicKey = null;
@@ -227,13 +225,8 @@ namespace dorleNor.Common.Library
 
         private static void GetData(X509Certificate certificate, out string thumbprint, out string serialNumber, out string subject, out string issuer, out string validFrom, out string validTo)
         {
-            var certificate2 = new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate.GetEncoded());
-            thumbprint = certificate2.Thumbprint;
-            serialNumber = certificate2.SerialNumber;
-            subject = certificate2.Subject;
-            issuer = certificate2.Issuer;
-            validFrom = certificate2.NotBefore.ToString(DATE_PATTERN);
-            validTo = certificate2.NotAfter.ToString(DATE_PATTERN);
+            (thumbprint, serialNumber, subject, issuer, validFrom, validTo, _, _) =
+                CertificateHelper.GetCertBaseData(new System.Security.Cryptography.X509Certificates.X509Certificate2(certificate.GetEncoded()));
         }
 
         /// <summary>

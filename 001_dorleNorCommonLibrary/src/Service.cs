@@ -45,15 +45,7 @@ namespace dorleNor.Common.Library
         /// </summary>
         public static X509Certificate2 ReadCertificate(string certBase64, string password, ref string errorDesc, bool withPrivateKey)
         {
-            try
-            {
-                return CertificateHelper.ReadCertificate(Convert.FromBase64String(certBase64), password, ref errorDesc, true, withPrivateKey, 1);
-            }
-            catch (FormatException)
-            {
-                errorDesc = "Certyfikat nie jest poprawnym ciągiem Base64.";
-                return null;
-            }
+            return CertificateHelper.ReadCertificate(certBase64, password, ref errorDesc, true, withPrivateKey, 1);
         }
 
         /// <summary>
