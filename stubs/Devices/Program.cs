@@ -52,69 +52,18 @@ namespace Devices
         {
             this.vendor = vendor;
             this.password = password;
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try
-                    {
-                        client = listener.AcceptTcpClient();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-
-                    ThreadPool.QueueUserWorkItem(_ => Serve(client, certificate));
-                }
-            }) { IsBackground = true }.Start();
+            listener = Stubs.StubServer.StartTls(port, certificate, null, Serve);
         }
 
         public void Stop() => listener.Stop();
 
-        private void Serve(TcpClient client, X509Certificate2 certificate)
+        private void Serve(SslStream ssl)
         {
-            using (client)
-            using (var ssl = new SslStream(client.GetStream()))
-            {
-                try
-                {
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    var reader = new StreamReader(ssl, Encoding.UTF8);
-                    string[] requestLine = reader.ReadLine().Split(' ');
-                    var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                    string line;
-                    while (!string.IsNullOrEmpty(line = reader.ReadLine()))
-                    {
-                        int colon = line.IndexOf(':');
-                        headers[line.Substring(0, colon)] = line.Substring(colon + 1).Trim();
-                    }
-
-                    var body = new char[headers.TryGetValue("Content-Length", out string length) ? int.Parse(length) : 0];
-                    for (int read = 0; read < body.Length;)
-                    {
-                        read += reader.Read(body, read, body.Length - read);
-                    }
-
-                    var uri = new Uri("https://localhost" + requestLine[1]);
-                    var (status, contentType, content) = uri.AbsolutePath == "/apps" || uri.AbsolutePath == "/oxpd/discovery"
-                        ? (uri.AbsolutePath == "/apps" ? (200, "application/json", JsonConvert.SerializeObject(Apps.Keys)) : Answer(requestLine[0], uri, ""))
-                        : Authorized(headers) ? Answer(requestLine[0], uri, new string(body))
-                        : (401, "application/json", "{\"error\":\"unauthorized\",\"reason\":\"Nieprawidłowe hasło administratora\"}");
-                    byte[] bytes = Encoding.UTF8.GetBytes(content);
-                    byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {(HttpStatusCode)status}\r\nContent-Type: {contentType}\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
-                    ssl.Write(head);
-                    ssl.Write(bytes);
-                    ssl.Flush();
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine(ex.Message);
-                }
-            }
+            var (method, uri, headers, body) = Stubs.StubServer.ReadHttpRequest(ssl);
+            var (status, contentType, content) = uri.AbsolutePath == "/apps" ? (200, "application/json", JsonConvert.SerializeObject(Apps.Keys))
+                : uri.AbsolutePath == "/oxpd/discovery" || Authorized(headers) ? Answer(method, uri, body)
+                : (401, "application/json", "{\"error\":\"unauthorized\",\"reason\":\"Nieprawidłowe hasło administratora\"}");
+            Stubs.StubServer.WriteHttpResponse(ssl, status, contentType, content);
         }
 
         private bool Authorized(Dictionary<string, string> headers)

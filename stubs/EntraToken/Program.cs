@@ -38,66 +38,16 @@ namespace EntraToken
             this.tenantId = tenantId;
             this.clientId = clientId;
             this.clientSecret = clientSecret;
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try
-                    {
-                        client = listener.AcceptTcpClient();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-
-                    ThreadPool.QueueUserWorkItem(_ => Serve(client, certificate));
-                }
-            }) { IsBackground = true }.Start();
+            listener = Stubs.StubServer.StartTls(port, certificate, null, Serve);
         }
 
         public void Stop() => listener.Stop();
 
-        private void Serve(TcpClient client, X509Certificate2 certificate)
+        private void Serve(SslStream ssl)
         {
-            using (client)
-            using (var ssl = new SslStream(client.GetStream()))
-            {
-                try
-                {
-                    ssl.AuthenticateAsServer(certificate, false, SslProtocols.Tls12, false);
-                    var reader = new StreamReader(ssl, Encoding.UTF8);
-                    string[] requestLine = reader.ReadLine().Split(' ');
-                    string host = "localhost";
-                    int length = 0;
-                    string line;
-                    while (!string.IsNullOrEmpty(line = reader.ReadLine()))
-                    {
-                        if (line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase)) host = line.Substring(5).Trim();
-                        if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase)) length = int.Parse(line.Substring(15).Trim());
-                    }
-
-                    var body = new char[length];
-                    for (int read = 0; read < length;)
-                    {
-                        read += reader.Read(body, read, length - read);
-                    }
-
-                    var (status, answer) = Answer(requestLine[0], new Uri("https://" + host + requestLine[1]), new string(body));
-                    byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
-                    byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {(HttpStatusCode)status}\r\nContent-Type: application/json\r\nContent-Length: {bytes.Length}\r\nConnection: close\r\n\r\n");
-                    ssl.Write(head);
-                    ssl.Write(bytes);
-                    ssl.Flush();
-                }
-                catch (Exception ex)
-                {
-                    Console.Error.WriteLine(ex.Message);
-                }
-            }
+            var (method, uri, _, body) = Stubs.StubServer.ReadHttpRequest(ssl);
+            var (status, answer) = Answer(method, uri, body);
+            Stubs.StubServer.WriteHttpResponse(ssl, status, "application/json", JsonConvert.SerializeObject(answer));
         }
 
         private (int, object) Answer(string method, Uri uri, string body)

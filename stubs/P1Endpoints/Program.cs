@@ -41,42 +41,9 @@ namespace P1Endpoints
 
         private static TcpListener Start(int port, X509Certificate2 certificate, Action<Stream> answer)
         {
-            var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try
-                    {
-                        client = listener.AcceptTcpClient();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-
-                    ThreadPool.QueueUserWorkItem(_ =>
-                    {
-                        using (client)
-                        using (var ssl = new SslStream(client.GetStream(), false,
-                            (sender, clientCertificate, chain, errors) => clientCertificate != null && DateTime.Now < new X509Certificate2(clientCertificate).NotAfter))
-                        {
-                            try
-                            {
-                                ssl.AuthenticateAsServer(certificate, true, SslProtocols.Tls12, false);
-                                answer(ssl);
-                            }
-                            catch (Exception ex)
-                            {
-                                Console.Error.WriteLine(ex.Message);
-                            }
-                        }
-                    });
-                }
-            }) { IsBackground = true }.Start();
-            return listener;
+            return Stubs.StubServer.StartTls(port, certificate,
+                (sender, clientCertificate, chain, errors) => clientCertificate != null && DateTime.Now < new X509Certificate2(clientCertificate).NotAfter,
+                answer);
         }
 
         private static void AnswerSysLog(Stream stream)
@@ -96,31 +63,10 @@ namespace P1Endpoints
 
         private static void AnswerToken(Stream stream)
         {
-            var reader = new StreamReader(stream, Encoding.UTF8);
-            int contentLength = 0;
-            string line;
-            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
-            {
-                if (line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))
-                {
-                    contentLength = int.Parse(line.Substring(15).Trim());
-                }
-            }
-
-            var body = new char[contentLength];
-            for (int read = 0; read < contentLength;)
-            {
-                read += reader.Read(body, read, contentLength - read);
-            }
-
-            var form = new string(body).Split('&').Select(x => x.Split(new[] { '=' }, 2))
+            var form = Stubs.StubServer.ReadHttpRequest(stream).body.Split('&').Select(x => x.Split(new[] { '=' }, 2))
                 .ToDictionary(x => Uri.UnescapeDataString(x[0]), x => x.Length > 1 ? Uri.UnescapeDataString(x[1]) : "");
             var (status, answer) = IssueToken(form);
-            byte[] content = Encoding.UTF8.GetBytes(answer);
-            byte[] head = Encoding.ASCII.GetBytes($"HTTP/1.1 {status} {(status == 200 ? "OK" : "Error")}\r\nContent-Type: application/json\r\nContent-Length: {content.Length}\r\nConnection: close\r\n\r\n");
-            stream.Write(head, 0, head.Length);
-            stream.Write(content, 0, content.Length);
-            stream.Flush();
+            Stubs.StubServer.WriteHttpResponse(stream, status, "application/json", answer);
         }
 
         private static (int status, string answer) IssueToken(Dictionary<string, string> form)

@@ -25,7 +25,7 @@ namespace PZEndpoint
             + "<ppZP:IdKontaUzytkownikaEpuap>jan.kowalski</ppZP:IdKontaUzytkownikaEpuap><os:Imie>Jan</os:Imie><os:Nazwisko>Kowalski</os:Nazwisko>"
             + "<os:PESEL>44051401359</os:PESEL></ppZP:DaneZPOsobyFizycznej>";
 
-        private readonly HttpListener listener = new HttpListener();
+        private readonly HttpListener listener;
         private readonly string prefix;
         private readonly string p12;
         private readonly Dictionary<string, string> documents = new Dictionary<string, string>();
@@ -42,21 +42,7 @@ namespace PZEndpoint
             this.prefix = prefix;
             ExportCertificate.GenerateTLSKeyPair(2048, 30, "CN=Profil Zaufany (test),O=dorleNor", out _, out string key, out string certificate);
             ExportCertificate.GenerateP12(key, "pz", certificate, "pz", certificate, "", out _, out p12);
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    try
-                    {
-                        Answer(listener.GetContext());
-                    }
-                    catch (Exception) when (!listener.IsListening)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
+            listener = Stubs.StubServer.StartHttp(prefix, Answer);
         }
 
         public void Stop() => listener.Stop();

@@ -29,23 +29,7 @@ namespace SoapEndpoint
 
         public static HttpListener Start(string prefix)
         {
-            var listener = new HttpListener();
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            new Thread(() =>
-            {
-                while (listener.IsListening)
-                {
-                    try
-                    {
-                        Answer(listener.GetContext());
-                    }
-                    catch (Exception) when (!listener.IsListening)
-                    {
-                    }
-                }
-            }) { IsBackground = true }.Start();
-            return listener;
+            return Stubs.StubServer.StartHttp(prefix, Answer);
         }
 
         private static void Answer(HttpListenerContext context)
