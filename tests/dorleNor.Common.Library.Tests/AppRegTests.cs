@@ -12,8 +12,7 @@ namespace dorleNor.Common.Library.Tests
         private static readonly Lazy<X509Certificate2> DeviceCertificate = new Lazy<X509Certificate2>(() =>
         {
             var pair = CertificateTests.TlsPair("CN=localhost");
-            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "dev", pair.certificate, "dev", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
-            return new X509Certificate2(Convert.FromBase64String(p12), "dev");
+            return new X509Certificate2(Convert.FromBase64String(CertificateTests.P12(pair, "dev")), "dev");
         });
 
         /// <summary>

@@ -30,8 +30,7 @@ namespace dorleNor.Common.Library.Tests
                 $"--oauth basic --cert {dir}/cert.pem --key {dir}/key.pem --queuePort 10091 --location {dir} --skipApiVersionCheck --silent") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
             AppDomain.CurrentDomain.ProcessExit += (s, e) => azurite.Kill();
 
-            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "p", pair.certificate, "p", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
-            new EntraToken.TokenEndpoint(18790, new System.Security.Cryptography.X509Certificates.X509Certificate2(Convert.FromBase64String(p12), "p"), "tenant-1", "client-1", "sekret");
+            new EntraToken.TokenEndpoint(18790, new System.Security.Cryptography.X509Certificates.X509Certificate2(Convert.FromBase64String(CertificateTests.P12(pair, "p")), "p"), "tenant-1", "client-1", "sekret");
             Environment.SetEnvironmentVariable("AZURE_AUTHORITY_HOST", "https://localhost:18790/");
             Thread.Sleep(3000);
             return true;

@@ -22,6 +22,15 @@ namespace dorleNor.Common.Library.Tests
             return (privateKey, certificate);
         }
 
+        /// <summary>
+        /// The pair as a Base64 P12 (the certificate is its own chain).
+        /// </summary>
+        internal static string P12((string privateKey, string certificate) pair, string password)
+        {
+            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, password, pair.certificate, "test", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
+            return p12;
+        }
+
         private static AsymmetricCipherKeyPair ReadKey(string pem)
         {
             return (AsymmetricCipherKeyPair)new PemReader(new StringReader(pem)).ReadObject();
@@ -133,9 +142,9 @@ namespace dorleNor.Common.Library.Tests
         public void SignWithPrivateKey_WrongPassword_Fails()
         {
             var a = TlsPair("CN=a");
-            Assert.True(ExportCertificate.GenerateP12(a.privateKey, "haslo", a.certificate, "n", a.certificate, "", out string errorDesc, out string p12));
+            string p12 = P12(a, "haslo");
 
-            Assert.False(ExportCryptography.SignWithPrivateKey("dane", p12, "zle", 256, false, out errorDesc, out string signature));
+            Assert.False(ExportCryptography.SignWithPrivateKey("dane", p12, "zle", 256, false, out string errorDesc, out string signature));
             Assert.NotNull(errorDesc);
             Assert.Null(signature);
         }

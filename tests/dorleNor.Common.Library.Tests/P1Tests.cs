@@ -24,8 +24,7 @@ namespace dorleNor.Common.Library.Tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path, pair.certificate);
             Process.Start(new ProcessStartInfo("cert-sync", "--user " + path) { UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
-            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "srv", pair.certificate, "srv", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
-            return new X509Certificate2(Convert.FromBase64String(p12), "srv", X509KeyStorageFlags.Exportable);
+            return new X509Certificate2(Convert.FromBase64String(CertificateTests.P12(pair, "srv")), "srv", X509KeyStorageFlags.Exportable);
         });
 
         [Theory]

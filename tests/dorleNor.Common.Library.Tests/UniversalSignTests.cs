@@ -9,12 +9,7 @@ namespace dorleNor.Common.Library.Tests
 {
     public class UniversalSignTests
     {
-        internal static readonly Lazy<string> P12 = new Lazy<string>(() =>
-        {
-            var pair = CertificateTests.TlsPair("CN=Jan Kowalski,O=dorleNor");
-            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "haslo", pair.certificate, "podpis", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
-            return p12;
-        });
+        internal static readonly Lazy<string> P12 = new Lazy<string>(() => CertificateTests.P12(CertificateTests.TlsPair("CN=Jan Kowalski,O=dorleNor"), "haslo"));
 
         /// <summary>
         /// Checks every signature with the framework's SignedXml and the certificate from KeyInfo.

@@ -7,12 +7,7 @@ namespace dorleNor.Common.Library.Tests
 {
     public class ZUSTests
     {
-        private static readonly Lazy<string> P12 = new Lazy<string>(() =>
-        {
-            var pair = CertificateTests.TlsPair("SERIALNUMBER=PNOPL-44051401359,CN=Jan Maria Nowak,C=PL");
-            Assert.True(ExportCertificate.GenerateP12(pair.privateKey, "zus", pair.certificate, "zus", pair.certificate, "", out string errorDesc, out string p12), errorDesc);
-            return p12;
-        });
+        private static readonly Lazy<string> P12 = new Lazy<string>(() => CertificateTests.P12(CertificateTests.TlsPair("SERIALNUMBER=PNOPL-44051401359,CN=Jan Maria Nowak,C=PL"), "zus"));
 
         private static bool Verifies(string xml)
         {
