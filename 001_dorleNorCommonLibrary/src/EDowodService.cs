@@ -19,6 +19,11 @@ namespace dorleNor.Common.Library
 
         #region Private methods
         #region ReadCertificate
+        /// <summary>
+        /// Pobieranie certyfikatu z urządzenia
+        /// </summary>
+        /// <param name="service">Serwis urządzenia</param>
+        /// <param name="errorDesc">(Zwracany parametr) Opis błędu, gdy wystąpi</param>
         private static PKCSCertInfo ReadCertificate(PKCSTokenService service, ref String errorDesc)
         {
             // pobieranie certyfikatu
@@ -37,6 +42,15 @@ namespace dorleNor.Common.Library
         #endregion ReadCertificate
 
         #region ProcessDocument
+        /// <summary>
+        /// Wykonuje kolejno sekwencję: otwiarcie sesji, zalogowanie, podpisanie dokumentu, wylogowanie, zamknięcie sesji.
+        /// P13 - Implementacja podpisu na platformie .NET
+        /// </summary>
+        /// <param name="xmlDocSigned">Dokument do podpisu</param>
+        /// <param name="tokenPin">Token pin</param>
+        /// <param name="errorDesc">(Zwracany parametr) Opis błędu, gdy wystąpi</param>
+        /// <param name="xmlResult">(Zwracany parametr) Wygenerowany XML podpisane dokumentu</param>
+        /// <param name="deviceName">Nazwa czytnika e-dowodów (pusta lub nieznaleziona - token wyszukiwany po etykiecie)</param>
         private static bool ProcessDocument(XmlDocument xmlDocSigned, String tokenPin, Boolean withVerifySign, String driverPath, Boolean addXMLDeclaration, 
             String deviceName, out String errorDesc, out String xmlResult, out X509Certificate2 cert)
         {
@@ -90,6 +104,22 @@ namespace dorleNor.Common.Library
         #endregion Private methods
 
         #region Public methods
+        /// <summary>
+        /// Metoda podpisuje dokument xades-enveloped wykorzystując standard XAdES-BES certyfikatem z E-Dowodu.
+        /// </summary>
+        /// <param name="docToSign">Dokument do podpisania</param>
+        /// <param name="tokenPin">E-PIN do eToken'a</param>
+        /// <param name="withVerifySign">W przypadku ustawienia na tak, po złożeniu podpisu, jest przeprowadzane sprawdzenie poprawności podpisu.</param>
+        /// <param name="returnOnlyDigitialSign">Czy zwrócić tylko element podpisu</param>
+        /// <param name="driverPath">Biblioteka DLL sterownika E-Dowodu (np. 'eTokenPKCS11.dll')</param>
+        /// <param name="addXMLDeclaration">Czy dodać deklarację XML (odrzucane dla parametru returnOnlyDigitialSign)</param>
+        /// <param name="deviceName">Nazwa czytnika e-dowodów (pusta lub nieznaleziona - token wyszukiwany po etykiecie)</param>
+        /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
+        /// <param name="xmlResult">(zwracany parametr) Wynik w postaci ciągu znaków (w formacie XML), gdy operacja zakończy się powodzeniem</param>
+        /// <returns>
+        /// true - w przypadku powodzenia podpisu
+        /// false - w przypadku błędu podpisu, patrz errorDesc
+        /// </returns>
         public static Boolean SignDoc(String docToSign, String tokenPin, Boolean withVerifySign, Boolean returnOnlyDigitialSign, String driverPath, 
             Boolean addXMLDeclaration, String deviceName, out String errorDesc, out String xmlResult)
         {
@@ -132,6 +162,23 @@ namespace dorleNor.Common.Library
             return false;
         }
 
+        /// <summary>
+        /// Metoda podpisuje dokument xades-enveloped wykorzystując standard XAdES-BES certyfikatem z E-Dowodu.
+        /// Znacznik zamieszczony w dokumencie, zaznaczony wyrażeniem xpath, zostanie podpisany.
+        /// </summary>
+        /// <param name="pathToSource">Ścieżka do dokumentu do podpisania</param>
+        /// <param name="pathToTarget">Ścieżka do pliku wynikowego</param>
+        /// <param name="xpath">xpath wskazujący fragment dokumentu do podpisu (wyrażenie w języku XPath, np /Oswiadczenie/SekcjaC/Podpis)</param>
+        /// <param name="tokenPin">E-PIN do eToken'a</param>
+        /// <param name="withVerifySign">W przypadku ustawienia na tak, po złożeniu podpisu, jest przeprowadzane sprawdzenie poprawności podpisu</param>
+        /// <param name="driverPath">Biblioteka DLL sterownika E-Dowodu (np. 'eTokenPKCS11.dll')</param>
+        /// <param name="addXMLDeclaration">Czy dodać deklarację XML</param>
+        /// <param name="deviceName">Nazwa czytnika e-dowodów (pusta lub nieznaleziona - token wyszukiwany po etykiecie)</param>
+        /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
+        /// <returns>
+        /// true - w przypadku powodzenia podpisu i zapisu pliku
+        /// false - w przypadku błędu, patrz errorDesc
+        /// </returns>
         public static Boolean SignXML(String pathToSource, String pathToTarget, String xpath, String tokenPin, Boolean withVerifySign, String driverPath, Boolean addXMLDeclaration, String deviceName, out String errorDesc)
         {
             errorDesc = string.Empty;
@@ -217,6 +264,23 @@ namespace dorleNor.Common.Library
             return false;
         }
 
+        /// <summary>
+        /// Metoda podpisuje dokument xades-enveloped wykorzystując standard XAdES-BES certyfikatem z E-Dowodu.
+        /// Znacznik zamieszczony w dokumencie, zaznaczony wyrażeniem xpath, zostanie podpisany.
+        /// </summary>
+        /// <param name="docToSign">Dokument do podpisania</param>
+        /// <param name="xpath">xpath wskazujący fragment dokumentu do podpisu (wyrażenie w języku XPath, np /Oswiadczenie/SekcjaC/Podpis)</param>
+        /// <param name="tokenPin">E-PIN do eToken'a</param>
+        /// <param name="withVerifySign">W przypadku ustawienia na tak, po złożeniu podpisu, jest przeprowadzane sprawdzenie poprawności podpisu.</param>
+        /// <param name="driverPath">Biblioteka DLL sterownika E-Dowodu (np. 'eTokenPKCS11.dll')</param>
+        /// <param name="addXmlDeclaration">Czy dodać deklarację XML</param>
+        /// <param name="deviceName">Nazwa czytnika e-dowodów (pusta lub nieznaleziona - token wyszukiwany po etykiecie)</param>
+        /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
+        /// <param name="xmlResult">(zwracany parametr) Wynik w postaci ciągu znaków (w formacie XML), gdy operacja zakończy się powodzeniem</param>
+        /// <returns>
+        /// true - w przypadku powodzenia podpisu
+        /// false - w przypadku błędu podpisu, patrz errorDesc
+        /// </returns>
         public static Boolean SignDocXPath(String docToSign, String xpath, String tokenPin, Boolean withVerifySign, String driverPath, 
             Boolean addXmlDeclaration, String deviceName, out String errorDesc, out String xmlResult)
         {
@@ -268,6 +332,25 @@ namespace dorleNor.Common.Library
         #endregion Public methods
 
         #region WebAPI
+        /// <summary>
+        /// Metoda podpisuje podany dokument certyfikatem z E-Dowodu i odczytuje dane użytkownika z certyfikatu
+        /// </summary>
+        /// <param name="docToSign">Dokument do podpisania</param>
+        /// <param name="withVerifySign">W przypadku ustawienia na tak, po złożeniu podpisu, jest przeprowadzane sprawdzenie poprawności podpisu</param>
+        /// <param name="driverPath">Biblioteka DLL sterownika E-Dowodu (np. 'eTokenPKCS11.dll')</param>
+        /// <param name="deviceName">Nazwa czytnika e-dowodów (pusta lub nieznaleziona - token wyszukiwany po etykiecie)</param>
+        /// <param name="tokenPin">E-PIN do eToken'a</param>
+        /// <param name="serialNumber">Numer seryjny użytkownika</param>
+        /// <param name="firstName">Imię użytkownika</param>
+        /// <param name="lastName">Nazwisko użytkownika</param>
+        /// <param name="PESEL">PESEL użytkownika</param>
+        /// <param name="dateOfBirth">Data urodzenia użytkownika</param>
+        /// <param name="gender">Płeć użytkownika</param>
+        /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
+        /// <returns>
+        /// true - w przypadku powodzenia odczytu danych
+        /// false - w przypadku błędu, patrz errorDesc
+        /// </returns>
         public static Boolean GetUserData(String docToSign, Boolean withVerifySign, String driverPath, String tokenPin, String deviceName,
             out String serialNumber, out String firstName, out String lastName, out String PESEL, out String dateOfBirth, out Char gender, out String errorDesc)
         {

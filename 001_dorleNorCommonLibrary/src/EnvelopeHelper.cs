@@ -77,6 +77,11 @@ namespace dorleNor.Common.Library
 
 
 
+        /// <summary>
+        /// Próbuje odczytac i zwrócic informacje o wersji SOAP podanej koperty.
+        /// </summary>
+        /// <param name="envelope">Koperta SOAP</param>
+        /// <returns><see cref="SoapVersion.Soap11"/> jeżeli taka wersja. <see cref="SoapVersion.Soap12"/> jeżeli taka wersja. W innym przypadku null.</returns>
         public static SoapVersion? CheckSoapVersion(string envelope)
         {
             try
@@ -371,6 +376,17 @@ namespace dorleNor.Common.Library
             }
         }
 
+        /// <summary>
+        /// Wysyła koperte SOAP.
+        /// </summary>
+        /// <param name="envelope">Koperta</param>
+        /// <param name="soapAction">Akcja SOAP</param>
+        /// <param name="soapVersion">Wersja SOAP</param>
+        /// <param name="cert">Certyfikat TLS</param>
+        /// <param name="uri">Adres usługi</param>
+        /// <param name="timeout">Timeout</param>
+        /// <param name="protocolVersion">Wersja protokołu do komunikacji.</param>
+        /// <param name="skipServerCertificateValidation">Jeżeli true nie sprawdza poprawności certyfikatu serwera, jeżeli false sprawdza</param>
         public static bool Send(string envelope, string soapAction, SoapVersion soapVersion, X509Certificate2 cert, string uri, int timeout, SecurityProtocolType protocolVersion, bool skipServerCertificateValidation, bool debugMode, ref string errorDesc, ref string plainResult)
         {
             try

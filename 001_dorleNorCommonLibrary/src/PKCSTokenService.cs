@@ -52,6 +52,9 @@ namespace dorleNor.Common.Library
             pkcs11Library = GetPkcs11Library(factories, logger, out slot, deviceName);
         }
 
+        /// <summary>
+        /// Pobieranie listy certyfikatów qualified
+        /// </summary>
         public List<PKCSCertInfo> GetCertificates(ref string errorDesc)
         {
             logger.WriteInfo("Rozpoczęcie procesu pobierania certyfikatu.");
@@ -221,6 +224,10 @@ namespace dorleNor.Common.Library
             return false;
         }
 
+        /// <summary>
+        /// Only the library is released; disposed is never set, so a second Dispose call disposes
+        /// it again.
+        /// </summary>
         public void Dispose()
         {
             // Releases the driver if it was loaded, after which the stored slot can no longer be
