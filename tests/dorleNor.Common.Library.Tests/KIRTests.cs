@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Org.BouncyCastle.Cms;
 using Xunit;
+using static dorleNor.Common.Library.Tests.UniversalSignTests;
 
 namespace dorleNor.Common.Library.Tests
 {
@@ -25,13 +26,6 @@ namespace dorleNor.Common.Library.Tests
         public void Dispose()
         {
             Config.Instance.PodpisKIR = false;
-        }
-
-        private static XmlDocument Load(string xml)
-        {
-            var document = new XmlDocument { PreserveWhitespace = true };
-            document.LoadXml(xml);
-            return document;
         }
 
         private static string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using Xunit;
+using static dorleNor.Common.Library.Tests.UniversalSignTests;
 
 namespace dorleNor.Common.Library.Tests
 {
@@ -16,13 +17,6 @@ namespace dorleNor.Common.Library.Tests
         {
             string tokens = Path.Combine(Path.GetDirectoryName(typeof(TokenTests).Assembly.Location), "tokens");
             Environment.SetEnvironmentVariable("SOFTHSM2_CONF", Path.Combine(tokens, name, "softhsm2.conf"));
-        }
-
-        private static XmlDocument Load(string xml)
-        {
-            var document = new XmlDocument { PreserveWhitespace = true };
-            document.LoadXml(xml);
-            return document;
         }
 
         [Fact]

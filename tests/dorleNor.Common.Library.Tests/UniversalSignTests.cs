@@ -32,7 +32,7 @@ namespace dorleNor.Common.Library.Tests
             return true;
         }
 
-        private static XmlDocument Load(string xml)
+        internal static XmlDocument Load(string xml)
         {
             var document = new XmlDocument { PreserveWhitespace = true };
             document.LoadXml(xml);

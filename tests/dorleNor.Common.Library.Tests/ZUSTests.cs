@@ -11,9 +11,7 @@ namespace dorleNor.Common.Library.Tests
 
         private static bool Verifies(string xml)
         {
-            var document = new XmlDocument { PreserveWhitespace = true };
-            document.LoadXml(xml);
-            return UniversalSignTests.Verifies(document);
+            return UniversalSignTests.Verifies(UniversalSignTests.Load(xml));
         }
 
         [Fact]

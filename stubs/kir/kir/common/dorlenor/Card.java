@@ -26,7 +26,7 @@ class Card {
 
     Card(String settingsPath) throws Exception {
         File settings = new File(settingsPath);
-        String name = parse(settings).getElementsByTagName("card").item(0).getTextContent().trim();
+        String name = parse(java.nio.file.Files.readAllBytes(settings.toPath())).getElementsByTagName("card").item(0).getTextContent().trim();
         file = new File(settings.getParentFile(), name);
     }
 
@@ -41,7 +41,11 @@ class Card {
         return store;
     }
 
+    /** Reads the key and certificate once; later calls keep them. */
     void unlock(String pin) throws Exception {
+        if (key != null) {
+            return;
+        }
         KeyStore store = open(pin);
         for (String alias : Collections.list(store.aliases())) {
             if (store.isKeyEntry(alias)) {
@@ -58,10 +62,10 @@ class Card {
         return certificate.getExtensionValue("1.3.6.1.5.5.7.1.3") != null;
     }
 
-    static Document parse(File file) throws Exception {
+    static Document parse(byte[] xml) throws Exception {
         DocumentBuilderFactory factory = DocumentBuilderFactory.newInstance();
         factory.setNamespaceAware(true);
-        return factory.newDocumentBuilder().parse(file);
+        return factory.newDocumentBuilder().parse(new java.io.ByteArrayInputStream(xml));
     }
 
     static String text(String base64) {

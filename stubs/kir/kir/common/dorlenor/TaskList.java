@@ -67,7 +67,7 @@ public class TaskList {
         System.setProperty("com.sun.org.apache.xml.internal.security.ignoreLineBreaks", "true");
         try {
             Card card = new Card(Card.text(args[0]));
-            Document input = Card.parse(new File(Card.text(args[1])));
+            Document input = Card.parse(Files.readAllBytes(new File(Card.text(args[1])).toPath()));
             Document list = Boolean.parseBoolean(args[3]) ? make(input) : input;
             if (!"TaskList".equals(list.getDocumentElement().getLocalName())) {
                 throw new Exception("Dokument nie jest listą zadań (TaskList).");
@@ -167,7 +167,7 @@ public class TaskList {
     private static void verify(Element item) {
         boolean valid;
         try {
-            Document document = parse(read(children(item, "SignatureContainer").get(0)));
+            Document document = Card.parse(read(children(item, "SignatureContainer").get(0)));
             NodeList signatures = document.getElementsByTagNameNS(XMLSignature.XMLNS, "Signature");
             valid = signatures.getLength() > 0;
             for (int i = 0; i < signatures.getLength(); i++) {
@@ -190,7 +190,7 @@ public class TaskList {
 
     /** The document with an enveloped XAdES-BES signature (signing time and certificate signed). */
     private static byte[] xades(Card card, byte[] data) throws Exception {
-        Document document = parse(data);
+        Document document = Card.parse(data);
         XMLSignatureFactory factory = XMLSignatureFactory.getInstance("DOM");
         String id = UUID.randomUUID().toString();
         Element qualifying = document.createElementNS(XADES, "xades:QualifyingProperties");
@@ -271,12 +271,6 @@ public class TaskList {
     private static java.nio.file.Path file(Element uri) {
         String path = URLDecoder.decode(uri.getTextContent().trim().substring("file:///".length()), StandardCharsets.UTF_8);
         return new File(path).toPath();
-    }
-
-    private static Document parse(byte[] xml) throws Exception {
-        DocumentBuilderFactory factory = DocumentBuilderFactory.newInstance();
-        factory.setNamespaceAware(true);
-        return factory.newDocumentBuilder().parse(new ByteArrayInputStream(xml));
     }
 
     private static Element add(Element parent, String name) {
