@@ -6,7 +6,7 @@
 //           GET /webservices/deviceconfiguration/information (XML)
 //   hp    - GET /oxpd/discovery, GET /oxpd/ui/profile, POST /oxpd/ui/buttons,
 //           DELETE /oxpd/ui/buttons/{id}, POST /oxpd/certificates[/remove] (JSON)
-// GET /apps lists the registered applications; it and the OXPd discovery need no password.
+// GET /apps lists the registered applications (name and checksum or title); it and the OXPd discovery need no password.
 // Usage: Devices.exe epson|xerox|hp <port> <device password> <server P12 file> <P12 password>
 using System;
 using System.Collections.Generic;
@@ -35,7 +35,8 @@ namespace Devices
         private readonly TcpListener listener;
 
         /// <summary>
-        /// Registered applications: name (Epson: initial page, Xerox: registration name, HP: button id) and checksum.
+        /// Registered applications: name (Epson: initial page, Xerox: registration name, HP: button id) and
+        /// checksum (Epson: configuration tag, HP: button title).
         /// </summary>
         public Dictionary<string, string> Apps { get; } = new Dictionary<string, string>();
 
@@ -60,7 +61,7 @@ namespace Devices
         private void Serve(SslStream ssl)
         {
             var (method, uri, headers, body) = Stubs.StubServer.ReadHttpRequest(ssl);
-            var (status, contentType, content) = uri.AbsolutePath == "/apps" ? (200, "application/json", JsonConvert.SerializeObject(Apps.Keys))
+            var (status, contentType, content) = uri.AbsolutePath == "/apps" ? (200, "application/json", JsonConvert.SerializeObject(Apps))
                 : uri.AbsolutePath == "/oxpd/discovery" || Authorized(headers) ? Answer(method, uri, body)
                 : (401, "application/json", "{\"error\":\"unauthorized\",\"reason\":\"Nieprawidłowe hasło administratora\"}");
             Stubs.StubServer.WriteHttpResponse(ssl, status, contentType, content);
@@ -118,7 +119,7 @@ namespace Devices
                         return (200, "application/json", "{\"buttonIconWidth\":64,\"buttonIconHeight\":64}");
                     case "hp POST /oxpd/ui/buttons":
                         var button = JObject.Parse(body);
-                        Apps[(string)button["id"]] = (string)button["browserTarget"]["webApplication"]["uri"];
+                        Apps[(string)button["id"]] = (string)button["title"][0]["value"];
                         return (200, "application/json", "{}");
                     case "hp POST /oxpd/certificates":
                         Certificates.Add((string)JObject.Parse(body)["certificate"]);

@@ -97,7 +97,15 @@ namespace PZEndpoint
             context.Response.Close();
         }
 
-        private static string Decode(string base64) => Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+        /// <summary>
+        /// The XML document sent as Base64; one that is not XML fails the request.
+        /// </summary>
+        private static string Decode(string base64)
+        {
+            string document = Encoding.UTF8.GetString(Convert.FromBase64String(base64));
+            new XmlDocument().LoadXml(document);
+            return document;
+        }
 
         /// <summary>
         /// The document with the person's data added, signed (XAdES) with the test certificate, as Base64.

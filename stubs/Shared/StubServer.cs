@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
@@ -71,9 +72,17 @@ namespace Stubs
             {
                 while (listener.IsListening)
                 {
+                    HttpListenerContext context = null;
                     try
                     {
-                        answer(listener.GetContext());
+                        context = listener.GetContext();
+                        answer(context);
+                    }
+                    catch (Exception ex) when (listener.IsListening && context != null)
+                    {
+                        Console.Error.WriteLine(ex.Message);
+                        context.Response.StatusCode = 500;
+                        context.Response.Close();
                     }
                     catch (Exception) when (!listener.IsListening)
                     {
@@ -88,24 +97,30 @@ namespace Stubs
         /// </summary>
         public static (string method, Uri uri, Dictionary<string, string> headers, string body) ReadHttpRequest(Stream stream)
         {
-            var reader = new StreamReader(stream, Encoding.UTF8);
-            string[] requestLine = reader.ReadLine().Split(' ');
+            var head = new List<byte>();
+            for (int b; !(head.Count >= 4 && head[head.Count - 1] == '\n' && head[head.Count - 3] == '\n') && (b = stream.ReadByte()) >= 0;)
+            {
+                head.Add((byte)b);
+            }
+
+            string[] lines = Encoding.UTF8.GetString(head.ToArray()).Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] requestLine = lines[0].Split(' ');
             var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-            string line;
-            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+            foreach (string line in lines.Skip(1))
             {
                 int colon = line.IndexOf(':');
                 headers[line.Substring(0, colon)] = line.Substring(colon + 1).Trim();
             }
 
-            var body = new char[headers.TryGetValue("Content-Length", out string length) ? int.Parse(length) : 0];
-            for (int read = 0; read < body.Length;)
+            var body = new byte[headers.TryGetValue("Content-Length", out string length) ? int.Parse(length) : 0];
+            int read = 0;
+            for (int count; read < body.Length && (count = stream.Read(body, read, body.Length - read)) > 0;)
             {
-                read += reader.Read(body, read, body.Length - read);
+                read += count;
             }
 
             string host = headers.TryGetValue("Host", out string hostHeader) ? hostHeader : "localhost";
-            return (requestLine[0], new Uri("https://" + host + requestLine[1]), headers, new string(body));
+            return (requestLine[0], new Uri("https://" + host + requestLine[1]), headers, Encoding.UTF8.GetString(body, 0, read));
         }
 
         public static void WriteHttpResponse(Stream stream, int status, string contentType, string content)

@@ -23,7 +23,7 @@ namespace dorleNor.Common.Library.Tests
             string path = Path.GetTempFileName();
             File.WriteAllText(path, new JObject
             {
-                ["ip"] = "10.0.0.1", ["port"] = "80", ["port_s"] = "443", ["mu"] = "scan", ["appname"] = "Skanowanie", ["vu"] = "app",
+                ["ip"] = "10.0.0.1", ["port"] = "80", ["port_s"] = "443", ["mu"] = "scan", ["appname"] = "Skanowanie dokumentów", ["vu"] = "app",
                 ["devid"] = "D1", ["id"] = "42", ["uuid"] = "u-1", ["l"] = "admin", ["p"] = password, ["devaddr"] = address,
                 ["v"] = vendor, ["ca"] = certificate, ["Install"] = install
             }.ToString());
