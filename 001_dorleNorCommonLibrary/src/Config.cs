@@ -25,6 +25,11 @@ namespace dorleNor.Common.Library
         /// </summary>
         public string AdresUslugPZ { get; set; }
 
+        /// <summary>
+        /// Adres usług SimplySign zamiast adresów z kodu, z tą samą ścieżką (brak - adresy z kodu).
+        /// </summary>
+        public string AdresSimplySign { get; set; }
+
         public bool ZUSSignByJava => PodpisZUSPrzezJava == true;
 
         public bool SignWithKIR => PodpisKIR == true;

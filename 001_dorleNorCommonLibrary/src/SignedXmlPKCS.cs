@@ -36,10 +36,11 @@ namespace dorleNor.Common.Library
         }
 
         /// <summary>
-        /// Liczy referencje, a skrót SignedInfo (w postaci z prefiksem "ds") podpisuje dostawca; błąd w errorDesc.
+        /// Liczy referencje, a skrót SignedInfo (w postaci z prefiksem "ds") podpisuje dostawca; errorDesc to jego wynik (null, gdy podpisano).
         /// </summary>
         internal void ComputeSignature(IPKCSSignatureProvider provider, PKCSCertInfo certInfo, ref string errorDesc)
         {
+            errorDesc = null;
             string signatureMethod = SignedInfo.SignatureMethod;
             bool sha1 = signatureMethod.EndsWith("sha1");
             using (var referencesKey = new RSACryptoServiceProvider(1024))

@@ -21,6 +21,7 @@ namespace dorleNor.Common.Library
         /// <param name="apiToken">API Token.</param>
         public SimplySignPAdESService(bool prodConfig, string apiToken) : base(prodConfig, apiToken)
         {
+            Configure(addresses);
         }
         /// <summary>
         /// Constructor including the data to retrieve a new API Token.
@@ -31,6 +32,7 @@ namespace dorleNor.Common.Library
         /// <param name="token">Plaintext password.</param>
         public SimplySignPAdESService(bool prodConfig, string clientId, string username, string token) : base(prodConfig, clientId, username, token)
         {
+            Configure(addresses);
         }
         private string GetRequest(string toSignature, string pem, string cardNo, string pin, string apiToken)
         {

@@ -29,6 +29,27 @@ namespace dorleNor.Common.Library
 			: this()
 		{
 			envType = prodConfig ? SimplySignEnvTypes.Prod : SimplySignEnvTypes.Test;
+			Configure(addresses);
+		}
+
+		/// <summary>
+		/// Z ustawieniem AdresSimplySign w pliku konfiguracji usługi są pod tym adresem, z tą samą ścieżką.
+		/// </summary>
+		protected static void Configure(Dictionary<SimplySignEnvTypes, Dictionary<SimplySignAddressTypes, string>> addresses)
+		{
+			string configured = Config.Instance.AdresSimplySign;
+			if (!Utils.HasValue(configured, true))
+			{
+				return;
+			}
+
+			foreach (var environment in addresses.Values)
+			{
+				foreach (var type in new List<SimplySignAddressTypes>(environment.Keys))
+				{
+					environment[type] = configured.TrimEnd('/') + new Uri(environment[type]).AbsolutePath;
+				}
+			}
 		}
 		/// <summary>
 		/// Constructor including the data to retrieve a new API Token.

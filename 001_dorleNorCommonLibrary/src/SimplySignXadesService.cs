@@ -63,6 +63,7 @@ namespace dorleNor.Common.Library
         /// </summary>
         public SimplySignXAdESService(bool prodConfig, string apiToken) : base(prodConfig, apiToken)
         {
+            Configure(addresses);
         }
 
         /// <summary>
@@ -71,6 +72,7 @@ namespace dorleNor.Common.Library
         /// </summary>
         public SimplySignXAdESService(bool prodConfig, string clientId, string username, string token) : base(prodConfig, clientId, username, token)
         {
+            Configure(addresses);
         }
 
         /// <summary>

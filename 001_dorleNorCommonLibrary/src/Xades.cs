@@ -150,19 +150,16 @@ namespace dorleNor.Common.Library
                 {
                     var signedXml = new SignedXmlPKCS(document);
                     signedXml.LoadXml(signature);
-                    X509Certificate2 certificate = null;
-                    foreach (var clause in signedXml.KeyInfo)
-                    {
-                        if (clause is KeyInfoX509Data x509Data && x509Data.Certificates != null && x509Data.Certificates.Count > 0)
-                        {
-                            certificate = (X509Certificate2)x509Data.Certificates[0];
-                        }
-                    }
-
+                    X509Certificate2 certificate = SignerCertificate(signedXml);
                     if (certificate == null)
                     {
                         errorDesc = "Brak certyfikatu w podpisie.";
                         return false;
+                    }
+
+                    if (certificate.PublicKey.Oid.Value == EC_PUBLIC_KEY_OID)
+                    {
+                        SignatureDescriptionsManager.LoadSignatureDescriptors();
                     }
 
                     if (addVerifySignByDefault && !(certificate.PublicKey.Oid.Value == EC_PUBLIC_KEY_OID
@@ -188,6 +185,30 @@ namespace dorleNor.Common.Library
                 errorDesc = "Błąd weryfikacji podpisu: " + ex.Message;
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Certyfikat podpisującego z KeyInfo pierwszego podpisu w dokumencie (null, gdy go brak).
+        /// </summary>
+        public static X509Certificate2 GetCertFromSignature(XmlDocument document)
+        {
+            var signedXml = new SignedXmlPKCS(document);
+            signedXml.LoadXml((XmlElement)document.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            return SignerCertificate(signedXml);
+        }
+
+        private static X509Certificate2 SignerCertificate(SignedXml signedXml)
+        {
+            X509Certificate2 certificate = null;
+            foreach (var clause in signedXml.KeyInfo)
+            {
+                if (clause is KeyInfoX509Data x509Data && x509Data.Certificates != null && x509Data.Certificates.Count > 0)
+                {
+                    certificate = (X509Certificate2)x509Data.Certificates[0];
+                }
+            }
+
+            return certificate;
         }
 
         public static bool IsSignatureExists(XmlDocument document)

@@ -111,16 +111,7 @@ namespace dorleNor.Common.Library.Tests
             string source = Path.GetTempFileName(), target = Path.Combine(Path.GetTempPath(), "podpisany " + Guid.NewGuid() + ".pdf");
             File.WriteAllBytes(source, Pdf("Umowa 1"));
             Assert.True(ExportKIR.SignPDFExport(source, target, true, false, false, Pin, out string errorDesc), errorDesc);
-
-            byte[] pdf = File.ReadAllBytes(target);
-            string text = Encoding.GetEncoding("ISO-8859-1").GetString(pdf);
-            int[] range = Regex.Match(text, @"/ByteRange \[(\d+) (\d+) (\d+) (\d+)\]").Groups.Cast<Group>().Skip(1).Select(g => int.Parse(g.Value)).ToArray();
-            byte[] signedContent = pdf.Skip(range[0]).Take(range[1]).Concat(pdf.Skip(range[2]).Take(range[3])).ToArray();
-            string contents = text.Substring(range[1] + 1, range[2] - range[1] - 2);
-            byte[] padded = Enumerable.Range(0, contents.Length / 2).Select(i => Convert.ToByte(contents.Substring(i * 2, 2), 16)).ToArray();
-            var cms = new CmsSignedData(new CmsProcessableByteArray(signedContent), new Org.BouncyCastle.Asn1.Asn1InputStream(padded).ReadObject().GetEncoded());
-            var signer = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
-            Assert.True(signer.Verify(cms.GetCertificates().EnumerateMatches(signer.SignerID).Single()));
+            Assert.True(VerifiesPAdES(File.ReadAllBytes(target)));
 
             Assert.False(ExportKIR.SignPDFExport(source + ".brak", target, true, false, false, Pin, out errorDesc));
             Assert.Equal("Nieprawidłowa ścieżka do pliku PDF do podpisu.", errorDesc);
@@ -160,9 +151,24 @@ namespace dorleNor.Common.Library.Tests
         }
 
         /// <summary>
+        /// Whether the CMS signature in the PDF's /Contents verifies over its /ByteRange.
+        /// </summary>
+        internal static bool VerifiesPAdES(byte[] pdf)
+        {
+            string text = Encoding.GetEncoding("ISO-8859-1").GetString(pdf);
+            int[] range = Regex.Match(text, @"/ByteRange \[(\d+) (\d+) (\d+) (\d+)\]").Groups.Cast<Group>().Skip(1).Select(g => int.Parse(g.Value)).ToArray();
+            byte[] signedContent = pdf.Skip(range[0]).Take(range[1]).Concat(pdf.Skip(range[2]).Take(range[3])).ToArray();
+            string contents = text.Substring(range[1] + 1, range[2] - range[1] - 2);
+            byte[] padded = Enumerable.Range(0, contents.Length / 2).Select(i => Convert.ToByte(contents.Substring(i * 2, 2), 16)).ToArray();
+            var cms = new CmsSignedData(new CmsProcessableByteArray(signedContent), new Org.BouncyCastle.Asn1.Asn1InputStream(padded).ReadObject().GetEncoded());
+            var signer = cms.GetSignerInfos().GetSigners().Cast<SignerInformation>().Single();
+            return signer.Verify(cms.GetCertificates().EnumerateMatches(signer.SignerID).Single());
+        }
+
+        /// <summary>
         /// A one-page PDF with the text and a correct cross-reference table.
         /// </summary>
-        private static byte[] Pdf(string text)
+        internal static byte[] Pdf(string text)
         {
             string stream = $"BT /F1 12 Tf 10 50 Td ({text}) Tj ET";
             string[] objects = { "<< /Type /Catalog /Pages 2 0 R >>", "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
 using System.Xml;
 using Xunit;
 using static dorleNor.Common.Library.Tests.UniversalSignTests;
@@ -13,9 +16,10 @@ namespace dorleNor.Common.Library.Tests
     {
         private const string Module = "/usr/lib/softhsm/libsofthsm2.so";
 
+        private static readonly string tokens = Path.Combine(Path.GetDirectoryName(typeof(TokenTests).Assembly.Location), "tokens");
+
         private static void UseToken(string name)
         {
-            string tokens = Path.Combine(Path.GetDirectoryName(typeof(TokenTests).Assembly.Location), "tokens");
             Environment.SetEnvironmentVariable("SOFTHSM2_CONF", Path.Combine(tokens, name, "softhsm2.conf"));
         }
 
@@ -56,6 +60,74 @@ namespace dorleNor.Common.Library.Tests
             UseToken("brak");
             Assert.False(ExportSmartCard.SmartCardlSignDocExport("<a/>", "1234", true, false, false, out errorDesc, out _));
             Assert.Equal("Brak odpowiedniego sterownika obsługi lub niepodłączone urządzenie do podpisu kwalifikowanego.", errorDesc);
+        }
+
+        [Fact]
+        public void SmartCard_CertificateCheck_RejectsRevokedOnCrl_AndSignsWithGoodOne()
+        {
+            string ca = Convert.ToBase64String(new X509Certificate2(Path.Combine(tokens, "ca", "ca.pem")).RawData);
+            File.WriteAllText(Path.Combine(SmartCardXadesHelper.ConfigFilePath, "settings.xml"),
+                $"<Settings><LocalStore><CACertificate><X509Certificate>{ca}</X509Certificate></CACertificate></LocalStore></Settings>");
+            byte[] crl = File.ReadAllBytes(Path.Combine(tokens, "ca", "ca.crl"));
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://localhost:18870/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        var context = listener.GetContext();
+                        context.Response.OutputStream.Write(crl, 0, crl.Length);
+                        context.Response.Close();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                UseToken("smartcard");
+                Assert.True(ExportSmartCard.SmartCardlSignDocExport("<a>1</a>", "1234", true, true, false, out string errorDesc, out _), errorDesc);
+
+                UseToken("uniewazniona");
+                Assert.False(ExportSmartCard.SmartCardlSignDocExport("<a>1</a>", "1234", true, true, false, out errorDesc, out _));
+                Assert.Equal("Brak certyfikatów kwalifikowanych. Certyfikat został unieważniony. ", errorDesc);
+
+                UseToken("dwa");
+                foreach (bool onlyQualified in new[] { true, false })
+                {
+                    Assert.True(ExportSmartCard.SmartCardlSignDocExport("<a>1</a>", "1234", true, onlyQualified, false, out errorDesc, out string xml), errorDesc);
+                    Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(tokens, "dwa", "cert04.der"))), xml);
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void SmartCardlSignVerificationExport_VerifiesECDsaSignature_InFreshAppDomain()
+        {
+            UseToken("edowod");
+            Assert.True(ExportEDowod.EDowodSignDocExport("<wniosek><kwota>10</kwota></wniosek>", true, false, Module, "1234", null, out string errorDesc, out string xml), errorDesc);
+            foreach (var (document, valid) in new[] { (xml, true), (xml.Replace("<kwota>10", "<kwota>99"), false) })
+            {
+                var domain = AppDomain.CreateDomain("weryfikacja", null, AppDomain.CurrentDomain.SetupInformation);
+                domain.SetData("xml", document);
+                domain.DoCallBack(VerifyInCurrentDomain);
+                Assert.Equal(valid, (bool)domain.GetData("wynik"));
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void VerifyInCurrentDomain()
+        {
+            var domain = AppDomain.CurrentDomain;
+            domain.SetData("wynik", ExportSmartCard.SmartCardlSignVerificationExport((string)domain.GetData("xml"), false, false, out _));
         }
 
         [Fact]

@@ -16,18 +16,25 @@ import java.util.Collections;
 import javax.xml.parsers.DocumentBuilderFactory;
 import org.w3c.dom.Document;
 
-class Card {
+public class Card {
     /** Raised when the card is missing; KIRService adds its reader hint for this code. */
     static final int NO_CARD = 2017;
 
     final File file;
-    PrivateKey key;
-    X509Certificate certificate;
+    public PrivateKey key;
+    public X509Certificate certificate;
 
     Card(String settingsPath) throws Exception {
         File settings = new File(settingsPath);
         String name = parse(java.nio.file.Files.readAllBytes(settings.toPath())).getElementsByTagName("card").item(0).getTextContent().trim();
         file = new File(settings.getParentFile(), name);
+    }
+
+    /** A card that holds the given key and certificate (used by the SimplySign stand-in). */
+    public Card(PrivateKey key, X509Certificate certificate) {
+        file = null;
+        this.key = key;
+        this.certificate = certificate;
     }
 
     /** Opens the card with the PIN (null lists the certificates only). */

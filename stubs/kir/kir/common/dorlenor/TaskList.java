@@ -189,7 +189,7 @@ public class TaskList {
     }
 
     /** The document with an enveloped XAdES-BES signature (signing time and certificate signed). */
-    private static byte[] xades(Card card, byte[] data) throws Exception {
+    public static byte[] xades(Card card, byte[] data) throws Exception {
         Document document = Card.parse(data);
         XMLSignatureFactory factory = XMLSignatureFactory.getInstance("DOM");
         String id = UUID.randomUUID().toString();
@@ -234,7 +234,7 @@ public class TaskList {
     }
 
     /** The PDF with a PAdES (ETSI.CAdES.detached) signature added as an incremental update. */
-    private static byte[] pades(Card card, byte[] pdf) throws Exception {
+    public static byte[] pades(Card card, byte[] pdf) throws Exception {
         try (PDDocument document = PDDocument.load(pdf)) {
             PDSignature signature = new PDSignature();
             signature.setFilter(PDSignature.FILTER_ADOBE_PPKLITE);
