@@ -43,7 +43,7 @@ namespace dorleNor.Common.Library
         /// <summary>
         /// Certyfikat podany w Base64; withPrivateKey wymaga klucza prywatnego (np. dla certyfikatu klienta TLS).
         /// </summary>
-        public static X509Certificate2 ReadCertificate(string certBase64, string password, ref string errorDesc, bool withPrivateKey)
+        public static X509Certificate2 ReadCertificate(string certBase64, string password, ref string errorDesc, bool withPrivateKey = true)
         {
             return CertificateHelper.ReadCertificate(certBase64, password, ref errorDesc, true, withPrivateKey, 1);
         }

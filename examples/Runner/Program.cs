@@ -7,7 +7,7 @@ namespace Runner
     /// <summary>
     /// Does the native caller's part: calls a public static method of dorleNor.Common.Library.
     /// Usage: Runner.exe Class Method [arg ...]  (out parameters are skipped; "(null)" passes null,
-    /// byte[] takes Base64, string[] takes items separated by '|').
+    /// byte[] takes Base64, string[] takes items separated by '|', other types (lists of objects) take JSON).
     /// </summary>
     internal static class Program
     {
@@ -70,7 +70,12 @@ namespace Runner
                 return value.Split('|');
             }
 
-            return type.IsEnum ? Enum.Parse(type, value) : System.Convert.ChangeType(value, type);
+            if (type.IsEnum)
+            {
+                return Enum.Parse(type, value);
+            }
+
+            return typeof(IConvertible).IsAssignableFrom(type) ? System.Convert.ChangeType(value, type) : Newtonsoft.Json.JsonConvert.DeserializeObject(value, type);
         }
 
         private static string Format(object value)
@@ -83,6 +88,11 @@ namespace Runner
             if (value is string[] items)
             {
                 return string.Join("|", items);
+            }
+
+            if (value is System.Collections.IList list)
+            {
+                return Newtonsoft.Json.JsonConvert.SerializeObject(list);
             }
 
             return value == null ? "(null)" : value.ToString();

@@ -40,6 +40,8 @@ namespace dorleNor.Common.Library.ELDATIA.MixedBulkServices
         GTIN,
         /// <remarks/>
         PPN,
+        /// <remarks/>
+        NDC,
     }
 
     /// <remarks/>

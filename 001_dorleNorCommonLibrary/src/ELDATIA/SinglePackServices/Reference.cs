@@ -44,6 +44,9 @@ namespace dorleNor.Common.Library.ELDATIA.SinglePackServices {
         
         /// <remarks/>
         PPN,
+
+        /// <remarks/>
+        NDC,
     }
     
     /// <remarks/>
