@@ -160,13 +160,29 @@ namespace dorleNor.Common.Library
         /// </summary>
         /// <param name="serialNumber">Numer seryjny certyfikatu.</param>
         /// <param name="crlUrl">Adres URL listy CRL.</param>
+        /// <param name="issuerCert">Certyfikat wystawcy, którego podpis musi nosić lista CRL (null, gdy wystawca nie jest znany).</param>
         /// <returns>Status certyfikatu: Revoked = certyfikat na liście unieważnionych; Good = certyfikat nie znajduje się na liście unieważnionych; Unknown = brak listy CRL.</returns>
-        public static CertificateStatusTypes CheckWithCrl(byte[] serialNumber, string crlUrl)
+        public static CertificateStatusTypes CheckWithCrl(byte[] serialNumber, string crlUrl, Org.BouncyCastle.X509.X509Certificate issuerCert = null)
         {
             var currentCRL = CertificatesApiClient.GetCrl(crlUrl);
             if (currentCRL == null)
             {
                 return CertificateStatusTypes.Unknown;
+            }
+            if (issuerCert != null)
+            {
+                try
+                {
+                    currentCRL.Verify(issuerCert.GetPublicKey());
+                }
+                catch (Exception ex)
+                {
+                    throw new Exception("Nieprawidłowy podpis listy CRL", ex);
+                }
+            }
+            if (currentCRL.NextUpdate.HasValue && currentCRL.NextUpdate.Value.ToUniversalTime() < DateTime.UtcNow)
+            {
+                throw new Exception("Lista CRL jest nieaktualna");
             }
             var sn = new BigInteger(serialNumber);
             return currentCRL.GetRevokedCertificate(sn) == null ? CertificateStatusTypes.Good : CertificateStatusTypes.Revoked;
@@ -212,7 +228,14 @@ namespace dorleNor.Common.Library
 
             if (ocspResp.Status == 0)
             {
-                return (BasicOcspResp)ocspResp.GetResponseObject();
+                var basicOcspResp = (BasicOcspResp)ocspResp.GetResponseObject();
+                // A nonce in the response must be the one sent, so an old response cannot be replayed.
+                var nonce = basicOcspResp.GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce);
+                if (nonce != null && !nonce.Equals(new OcspReq(ocspRequest).GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce)))
+                {
+                    throw new Exception("Nieprawidłowy nonce odpowiedzi OCSP");
+                }
+                return basicOcspResp;
             }
             throw new Exception($"Nieznany status '{ocspResp.Status}'.");
         }
@@ -269,6 +292,12 @@ namespace dorleNor.Common.Library
             if (!signed || !CertificateHelper.CheckTrustCert(new X509Certificate2(issuerCert.GetEncoded()), new X509Certificate2(signerCert.GetEncoded()), X509VerificationFlags.NoFlag))
             {
                 throw new Exception("Nieprawidłowy sygnatariusz OCSP");
+            }
+
+            // A responder other than the CA itself must hold the OCSP-signing key purpose.
+            if (!signerCert.Equals(issuerCert) && (signerCert.GetExtendedKeyUsage() == null || !signerCert.GetExtendedKeyUsage().Contains(KeyPurposeID.id_kp_OCSPSigning)))
+            {
+                throw new Exception("Sygnatariusz OCSP nie jest uprawniony do podpisywania odpowiedzi");
             }
         }
 
@@ -332,11 +361,11 @@ namespace dorleNor.Common.Library
             //
             // add the extension
             //
-            oids.Add(OcspObjectIdentifiers.PkixOcsp);
+            oids.Add(OcspObjectIdentifiers.PkixOcspNonce);
 
-            byte[] ASN1_OID_OCSP_REQUEST_PARAM_NONCE = new byte[] { 0x1, 0x03, 0x06, 0x01, 0x05, 0x05, 0x07, 0x30, 0x01, 0x01 };
+            byte[] ASN1_OID_OCSP_REQUEST_PARAM_NONCE = SecureRandom.GetNextBytes(new SecureRandom(), 16);
             DerOctetString testOID = new DerOctetString(new DerOctetString(ASN1_OID_OCSP_REQUEST_PARAM_NONCE));
-            values.Add(OcspObjectIdentifiers.PkixOcsp, new Org.BouncyCastle.Asn1.X509.X509Extension(false, testOID));
+            values.Add(OcspObjectIdentifiers.PkixOcspNonce, new Org.BouncyCastle.Asn1.X509.X509Extension(false, testOID));
 
             ocspGen.SetRequestExtensions(new X509Extensions(oids, values));
 

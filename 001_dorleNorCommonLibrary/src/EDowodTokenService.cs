@@ -45,8 +45,14 @@ namespace dorleNor.Common.Library
                     // lacks that export, the exception is caught below and logged, rather than
                     // being raised from inside Pkcs11Interop's own load.
                     var ptrUnmanagedLib = Net.Pkcs11Interop.Common.UnmanagedLibrary.Load(DriverPath);
-                    Net.Pkcs11Interop.Common.UnmanagedLibrary.GetFunctionPointer(ptrUnmanagedLib, "C_GetFunctionList");
-                    Net.Pkcs11Interop.Common.UnmanagedLibrary.Unload(ptrUnmanagedLib);
+                    try
+                    {
+                        Net.Pkcs11Interop.Common.UnmanagedLibrary.GetFunctionPointer(ptrUnmanagedLib, "C_GetFunctionList");
+                    }
+                    finally
+                    {
+                        Net.Pkcs11Interop.Common.UnmanagedLibrary.Unload(ptrUnmanagedLib);
+                    }
                     pkcs11Library = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, DriverPath, AppType.MultiThreaded);
 
                     // The device name only states a preference: if no reader by that name yields a

@@ -21,6 +21,7 @@ namespace dorleNor.Common.Library
 			logger.WriteInParam("isGTIN", isGTIN);
 			logger.WriteInParam("productNumber", productNumber);
 			logger.WriteInParam("expirationDate", expirationDate);
+			logger.WriteInParam("serialNumber", serialNumber);
 			logger.WriteInParam("batch", batch);
 			logger.WriteInParam("operationId", operationId);
 			logger.WriteInParam("softVersion", softVersion);

@@ -31,9 +31,9 @@ namespace dorleNor.Common.Library
         {
             logger.WriteFuncIn("PZPodpisz");
             // The certificate is decoded before any parameter is logged. A null or malformed
-            // base64 string therefore throws here, after only the function entry has been written
-            // to the log.
-            var cert = Convert.FromBase64String(certBase64);
+            // base64 string gives no bytes, and the service reports the unreadable certificate
+            // in errorDesc.
+            var cert = Utils.FromBase64(certBase64);
 
             logger.WriteInParam(nameof(docToSign), docToSign);
             logger.WriteInParam(nameof(additionalInfo), additionalInfo);
@@ -73,7 +73,7 @@ namespace dorleNor.Common.Library
            )
         {
             logger.WriteFuncIn("PZPodpiszXPath");
-            var cert = Convert.FromBase64String(certBase64);
+            var cert = Utils.FromBase64(certBase64);
 
             logger.WriteInParam(nameof(docToSign), docToSign);
             logger.WriteInParam(nameof(additionalInfo), additionalInfo);
@@ -107,7 +107,7 @@ namespace dorleNor.Common.Library
            [Out, MarshalAs(UnmanagedType.LPWStr)] out string xmlResult)
         {
             logger.WriteFuncIn("PZPobierzPodpisany");
-            var cert = Convert.FromBase64String(certBase64);
+            var cert = Utils.FromBase64(certBase64);
 
             logger.WriteInParam(nameof(signedDocUrl), signedDocUrl);
             logger.WriteInParam(nameof(prodConfig), prodConfig);
@@ -140,7 +140,7 @@ namespace dorleNor.Common.Library
             [Out, MarshalAs(UnmanagedType.LPWStr)] out string signDocsUrl)
         {
             logger.WriteFuncIn("PZPodpiszKilka");
-            var cert = Convert.FromBase64String(certBase64);
+            var cert = Utils.FromBase64(certBase64);
             
             // Only the number of documents goes into the entry line. The documents themselves are
             // written one by one below.
@@ -183,7 +183,7 @@ namespace dorleNor.Common.Library
             out int getSignedDocsCount)
         {
             logger.WriteFuncIn("PZPobierzPodpisane");
-            var cert = Convert.FromBase64String(certBase64);
+            var cert = Utils.FromBase64(certBase64);
 
             logger.WriteInParam(nameof(signedDocsUrl), signedDocsUrl);
             logger.WriteInParam(nameof(signedDocsCount), signedDocsCount);
@@ -261,7 +261,7 @@ namespace dorleNor.Common.Library
             )
         {
             logger.WriteFuncIn("PZWeryfikujPodpis");
-            var cert = Convert.FromBase64String(certBase64);
+            var cert = Utils.FromBase64(certBase64);
 
             logger.WriteInParam(nameof(xmlToCheck), xmlToCheck);
             logger.WriteInParam(nameof(prodConfig), prodConfig);

@@ -11,7 +11,7 @@ namespace dorleNor.Common.Library
             [MarshalAs(UnmanagedType.LPWStr)] out string errorDesc, [MarshalAs(UnmanagedType.LPWStr)] out string xmlResult)
         {
             logger.WriteFuncIn("PodpiszKoperte");
-            var certToSign = System.Convert.FromBase64String(certBase64);
+            var certToSign = Utils.FromBase64(certBase64);
 
             logger.WriteInParam("envelope", envelope);
             logger.WriteInParamAsSHA256("certBase64", certBase64);

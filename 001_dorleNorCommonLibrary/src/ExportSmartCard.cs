@@ -9,6 +9,7 @@ namespace dorleNor.Common.Library
         public static bool SmartCardlSignVerificationExport(string xmlToCheck, bool onlyQualified, bool xmlWithOnlyDigitalSign, out string errorDesc)
         {
             errorDesc = null;
+            xmlToCheck = Utils.Ansi2Utf8(xmlToCheck);
 
             logger.WriteInParam(nameof(xmlToCheck), xmlToCheck);
             logger.WriteInParam(nameof(onlyQualified), onlyQualified);
@@ -23,6 +24,7 @@ namespace dorleNor.Common.Library
             var result = Xades.ValidationSign(xmlToCheck, out errorDesc, true, certificateCheckFunc);
 
             logger.WriteOutParam("errorDesc", errorDesc);
+            errorDesc = Utils.Uft82Ansi(errorDesc);
             logger.WriteFuncOut("WeryfikujPodpis", result);
 
             return result;

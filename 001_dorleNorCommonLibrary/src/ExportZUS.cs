@@ -23,9 +23,9 @@ namespace dorleNor.Common.Library
                                               [MarshalAs(UnmanagedType.LPWStr)]out string errorDesc)
         {
             logger.WriteFuncIn("ZUSSprawdzCertyfikat");
-            // Decoding comes before any logging, so an invalid Base64 value throws FormatException
-            // here, before the call is logged and before any out value is set.
-            var certFileRaw = Convert.FromBase64String(certBase64);
+            // Decoding comes before any logging; an invalid Base64 value gives no bytes, and the
+            // service reports the unreadable certificate in errorDesc.
+            var certFileRaw = Utils.FromBase64(certBase64);
             // The certificate and password are logged only as SHA-256 hashes, so neither is
             // written to the log in readable form.
             logger.WriteInParamAsSHA256("certBase64", certBase64);
@@ -62,7 +62,7 @@ namespace dorleNor.Common.Library
                                                 [MarshalAs(UnmanagedType.LPWStr)]out string errorDesc)
         {
             logger.WriteFuncIn("ZUSPobierzDane");
-            var certFileRaw = Convert.FromBase64String(certBase64);
+            var certFileRaw = Utils.FromBase64(certBase64);
             logger.WriteInParamAsSHA256("certBase64", certBase64);
             logger.WriteInParamAsSHA256("password", password);
             var result = ZUSService.GetUserData(certFileRaw: certFileRaw,
@@ -109,7 +109,7 @@ namespace dorleNor.Common.Library
                                             [MarshalAs(UnmanagedType.LPWStr)]out string errorDesc)
         {
             logger.WriteFuncIn("ZUSPodpiszXML");
-            var certFileRaw = Convert.FromBase64String(certBase64);
+            var certFileRaw = Utils.FromBase64(certBase64);
             logger.WriteInParam("pathToSource", pathToSource);
             logger.WriteInParam("pathToTarget", pathToTarget);
             logger.WriteInParam("xpath", xpath);
@@ -154,7 +154,7 @@ namespace dorleNor.Common.Library
                                             [MarshalAs(UnmanagedType.LPWStr)]out string errorDesc, [MarshalAs(UnmanagedType.LPWStr)]out string xmlResult)
         {
             logger.WriteFuncIn("ZUSPodpisz");
-            var certFileRaw = Convert.FromBase64String(certBase64);
+            var certFileRaw = Utils.FromBase64(certBase64);
             logger.WriteInParam("docToSign", docToSign);
             logger.WriteInParamAsSHA256("certBase64", certBase64);
             logger.WriteInParamAsSHA256("password", password);
@@ -205,7 +205,7 @@ namespace dorleNor.Common.Library
                                                  [MarshalAs(UnmanagedType.LPWStr)]out string xmlResult)
         {
             logger.WriteFuncIn("ZUSPodpiszXPath");
-            var certFileRaw = Convert.FromBase64String(certBase64);
+            var certFileRaw = Utils.FromBase64(certBase64);
             logger.WriteInParam("docToSign", docToSign);
             logger.WriteInParam("xpath", xpath);
             logger.WriteInParamAsSHA256("certBase64", certBase64);

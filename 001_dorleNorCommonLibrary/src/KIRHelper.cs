@@ -16,7 +16,7 @@ namespace dorleNor.Common.Library
 	{
 		public static string PreparePath(string path)
 		{
-			return string.Format("file:///{0}", Uri.EscapeDataString(path.Replace("\\", "/")));
+			return new Uri(System.IO.Path.GetFullPath(path)).AbsoluteUri;
 		}
 
 		public static string CreateStatementToSign(string docToSign)

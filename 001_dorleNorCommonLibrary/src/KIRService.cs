@@ -119,6 +119,7 @@ namespace dorleNor.Common.Library
             catch (Exception e)
             {
                 Utils.DeleteSafeSilenceFile(pathTempFileXml);
+                Utils.DeleteSafeSilenceFile(pathTempFileXmlResult);
                 throw new SpecialException($"Wystąpił błąd podczas zapisu pliku {pathTempFileXml} z zadaniem podpisu XML: {e.Message}");
             }
 
@@ -225,6 +226,11 @@ namespace dorleNor.Common.Library
                         }
                         else
                         {
+                            // The child is stopped, so it does not outlive the call and its temp files.
+                            if (!process.HasExited)
+                            {
+                                process.Kill();
+                            }
                             throw new SpecialException($"Przekroczony czas operacji (timeout).");
                         }
                     }
@@ -448,7 +454,7 @@ namespace dorleNor.Common.Library
 
                 // For a PDF the result stays the TaskList XML. The signed content is binary and is
                 // not decoded as UTF-8 text.
-                return AfterSign(ref xmlResult, onlyQualified, !isPdf, withVerifySign, signTaskListResult,
+                return AfterSign(ref xmlResult, onlyQualified, returnOnlyDigitialSign && !isPdf, withVerifySign, signTaskListResult,
                     out errorDesc);
             }
             catch (SpecialException exc)
@@ -581,28 +587,37 @@ namespace dorleNor.Common.Library
                 return false;
             }
 
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(docToSign);
-            XmlNode node = doc.SelectSingleNode(xpath);
-            if (node != null)
+            try
             {
-                // XDocument.Parse(...).ToString() re-indents the fragment. The content that gets
-                // signed is that formatted text, not the original bytes.
-                XmlNode element = KirHelper.CommonSignTaskList("EPO-XAdES-BES", true, true,
-                    System.Xml.Linq.XDocument.Parse(node.OuterXml).ToString(), null);
+                XmlDocument doc = new XmlDocument();
+                doc.LoadXml(docToSign);
+                XmlNode node = doc.SelectSingleNode(xpath);
+                if (node != null)
+                {
+                    // XDocument.Parse(...).ToString() re-indents the fragment. The content that gets
+                    // signed is that formatted text, not the original bytes.
+                    XmlNode element = KirHelper.CommonSignTaskList("EPO-XAdES-BES", true, true,
+                        System.Xml.Linq.XDocument.Parse(node.OuterXml).ToString(), null);
 
-                return DirectToJarApi(
-                       Utils.ToXmlDocumentString(element, true),
-                       onlyQualified, true, withVerifySign,
-                       showGui, showCerts, pin,
-                       false,
-                       out errorDesc, out xmlResult);
+                    return DirectToJarApi(
+                           Utils.ToXmlDocumentString(element, true),
+                           onlyQualified, true, withVerifySign,
+                           showGui, showCerts, pin,
+                           false,
+                           out errorDesc, out xmlResult);
+                }
+                else
+                {
+                    errorDesc = "Niepoprawny XPath.";
+                    return false;
+                }
             }
-            else
+            catch (Exception e)
             {
-                errorDesc = "Niepoprawny XPath.";
-                return false;
+                errorDesc = e.ToString();
             }
+
+            return false;
         }
 
         /// <summary>
@@ -628,7 +643,8 @@ namespace dorleNor.Common.Library
                        Utils.ToXmlDocumentString(
                            KirHelper.CommonSignTaskList("EPO-XAdES-BES", true, true, docToSign)
                        ),
-                       onlyQualified, returnOnlyDigitialSign, withVerifySign,
+                       // The signed document is always taken; the Signature alone is cut from it below.
+                       onlyQualified, true, withVerifySign,
                        showGui, showCerts, pin,
                        false,
                        out errorDesc, out xmlResult);

@@ -39,9 +39,10 @@ namespace dorleNor.Common.Library
         /// Returns true with the finished envelope text in soapResult, or false with a reason in
         /// errorDesc, leaving soapResult null. document must start with '&lt;' followed directly by
         /// the prefixed ZapisEpizodowRequest root tag. certBase64 must hold a certificate with an
-        /// RSA private key, because every signature below uses that key.
+        /// RSA private key, because every signature below uses that key. The assertion is valid for
+        /// assertionValidTime minutes.
         /// </summary>
-        public static bool SoapEnvelope(string document, string certBase64, string password, out string errorDesc, out string soapResult)
+        public static bool SoapEnvelope(string document, string certBase64, string password, int assertionValidTime, out string errorDesc, out string soapResult)
         {
             errorDesc = soapResult = null;
             try
@@ -155,9 +156,9 @@ namespace dorleNor.Common.Library
                 saml.Append("<saml2:NameID Format=\"urn:oasis:names:tc:SAML:1.1:nameid-format:unspecified\"/>");
                 saml.Append("<saml2:SubjectConfirmation Method=\"urn:oasis:names:tc:SAML:2.0:cm:sender-vouches\"/>");
                 saml.Append("</saml2:Subject>");
-                // The assertion is valid from now until five minutes later.
+                // The assertion is valid from now until assertionValidTime minutes later.
                 saml.Append(string.Format("<saml2:Conditions NotBefore=\"{0:yyyy-MM-ddTHH:mm:ss.fffZ}\" NotOnOrAfter=\"{1:yyyy-MM-ddTHH:mm:ss.fffZ}\"/>",
-                    now, now.AddMinutes(5)));
+                    now, now.AddMinutes(assertionValidTime)));
                 saml.Append(string.Format("<saml2:AuthnStatement AuthnInstant=\"{0:yyyy-MM-ddTHH:mm:ss.fffZ}\">", now));
                 saml.Append("<saml2:AuthnContext>");
                 saml.Append("<saml2:AuthnContextClassRef>urn:oasis:names:tc:SAML:2.0:ac:classes:Password</saml2:AuthnContextClassRef>");

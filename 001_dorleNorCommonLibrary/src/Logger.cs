@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
 using System.Text;
 namespace dorleNor.Common.Library
 {
@@ -14,6 +16,12 @@ namespace dorleNor.Common.Library
         private const string LINE_SEPARATOR = "-----------------------------------------------------------------------------------";
         private static Logger instance = null;
         private static readonly object objLock = new object();
+
+        /// <summary>
+        /// Losowy klucz skrótów wartości poufnych, nowy w każdym procesie: skróty tej samej wartości
+        /// można porównać w obrębie procesu, a krótkiego PIN-u nie da się z nich odgadnąć.
+        /// </summary>
+        private static readonly byte[] kluczSkrotu = new HMACSHA256().Key;
 
         public bool Enable { get; private set; }
 
@@ -51,7 +59,7 @@ namespace dorleNor.Common.Library
             {
                 if (Utils.HasValue(value) == true)
                 {
-                    value = "Skrót SHA256 " + Utils.ComputeSHA256(Encoding.UTF8.GetBytes(value));
+                    value = "Skrót HMAC-SHA256 " + string.Concat(new HMACSHA256(kluczSkrotu).ComputeHash(Encoding.UTF8.GetBytes(value)).Select(x => x.ToString("x2")));
                 }
 
                 Writeln("PARAM IN", name, value);
@@ -165,7 +173,10 @@ namespace dorleNor.Common.Library
 
                 // A null Path falls back to the default. Environment variables are expanded, so
                 // the %USERPROFILE% placeholder resolves.
-                File.AppendAllText(Environment.ExpandEnvironmentVariables(Path ?? DEFAULT_PATH), txt, Encoding.UTF8);
+                lock (objLock)
+                {
+                    File.AppendAllText(Environment.ExpandEnvironmentVariables(Path ?? DEFAULT_PATH), txt, Encoding.UTF8);
+                }
             }
             catch
             {

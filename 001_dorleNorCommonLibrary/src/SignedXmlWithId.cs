@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Xml;
 
 namespace dorleNor.Common.Library
@@ -15,8 +16,8 @@ namespace dorleNor.Common.Library
 
 
     /// <summary>
-    /// SignedXml that resolves every reference ID to the first element with the given tag and
-    /// namespace.
+    /// SignedXml that resolves a reference ID to the element with the given tag and namespace
+    /// that carries that Id.
     /// </summary>
     public class SignedXmlWithId : System.Security.Cryptography.Xml.SignedXml
     {
@@ -39,9 +40,11 @@ namespace dorleNor.Common.Library
 
         public override XmlElement GetIdElement(XmlDocument doc, string id)
         {
-            // The id is ignored: every reference resolves to the same element. When no element
-            // matches, indexing returns null and the cast keeps it null.
-            return (XmlElement)doc.GetElementsByTagName(tagName, tagNamespace)[0];
+            // The reference resolves to the only element with the given tag whose Id attribute (in
+            // any namespace and case) equals id; none or several give null.
+            var matches = doc.GetElementsByTagName(tagName, tagNamespace).OfType<XmlElement>()
+                .Where(e => e.Attributes.OfType<XmlAttribute>().Any(a => a.LocalName.Equals("Id", StringComparison.OrdinalIgnoreCase) && a.Value == id)).ToList();
+            return matches.Count == 1 ? matches[0] : null;
         }
     }
 

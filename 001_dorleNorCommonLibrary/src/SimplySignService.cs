@@ -109,16 +109,14 @@ namespace dorleNor.Common.Library
 				{ "username", username },
 				{ "password", token }
 			};
-			// The credentials travel in the query string, URL-escaped, and the body is empty.
-			uri = AttachParameters(uri, parameters);
+			// The credentials travel form-encoded in the body, never in the address.
 			using (HttpClient httpClient = new HttpClient())
 			{
 				ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-				// The address is logged before the parameters are attached, so the password does
-				// not reach the log.
+				// Only the address is logged, so the password does not reach the log.
 				logger.WriteInfo("Pobieranie API Token z adresu: " + addresses[envType][SimplySignAddressTypes.AccessToken]);
-				using (var response = httpClient.PostAsync(new Uri(uri), null).Result)
+				using (var response = httpClient.PostAsync(new Uri(uri), new FormUrlEncodedContent(parameters)).Result)
 				{
 					logger.WriteInfo(string.Format("Odebranie odpowiedzi z kodem HTTP: {0}", (int)response.StatusCode));
 					if (response.IsSuccessStatusCode)

@@ -490,6 +490,10 @@ namespace dorleNor.Common.Library
 					using (HttpResponseMessage response = client.PutAsync(new Uri(uri), content).Result)
 					{
 						logger.WriteInfo(String.Format("Odebranie odpowiedzi z kodem HTTP: {0}", (int)response.StatusCode));
+						if (!response.IsSuccessStatusCode)
+						{
+							throw new HandledException($"Wystąpił błąd podczas przesyłania wartości podpisu: serwer zwrócił kod HTTP {response.StatusCode} ({response.ReasonPhrase}).");
+						}
 						var resultContent = response.Content.ReadAsStringAsync().Result;
 						if (!string.IsNullOrEmpty(resultContent))
 						{

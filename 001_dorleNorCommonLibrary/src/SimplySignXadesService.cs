@@ -471,6 +471,10 @@ namespace dorleNor.Common.Library
                     using (HttpResponseMessage response = httpClient.PutAsync(new Uri(uri), content).Result)
                     {
                         logger.WriteInfo($"Odebranie odpowiedzi z kodem HTTP: {(int)response.StatusCode}");
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            throw new HandledException($"Wystąpił błąd podczas przesyłania wartości podpisu: serwer zwrócił kod HTTP {response.StatusCode} ({response.ReasonPhrase}).");
+                        }
                         var jsonResponse = response.Content.ReadAsStringAsync().Result;
                         if (!string.IsNullOrEmpty(jsonResponse))
                         {

@@ -163,6 +163,12 @@ namespace dorleNor.Common.Library
                     {
                         factoryLibrarySearch.Dispose();
                     }
+
+                    // A probe handle still open here belongs to a file without the export.
+                    if (driverLibHandle.HasValue)
+                    {
+                        UnmanagedLibrary.Unload(driverLibHandle.Value);
+                    }
                 }
             }
 

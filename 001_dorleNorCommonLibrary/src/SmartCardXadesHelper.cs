@@ -284,7 +284,8 @@ namespace dorleNor.Common.Library
 				logger.WriteInfo("Weryfikacja certyfikatu poprzez CRL");
 				// The serial number's hex string is turned into bytes for comparison against CRL
 				// entries.
-				byResult = BouncyCastleHelper.CheckWithCrl(Extenions.HexToByteArray(certificate.GetSerialNumberString()), crlUri);
+				byResult = BouncyCastleHelper.CheckWithCrl(Extenions.HexToByteArray(certificate.GetSerialNumberString()), crlUri,
+				   parentCertificate == null ? null : BouncyCastleHelper.ConvertToBouncyCastleCertificate(parentCertificate));
 			}
 			else
 			{

@@ -14,7 +14,7 @@ namespace dorleNor.Common.Library
             docToSign = Utils.Ansi2Utf8(docToSign);
             password = Utils.Ansi2Utf8(password);
             certBase64 = Utils.Ansi2Utf8(certBase64);
-            var certToSign = Convert.FromBase64String(certBase64);
+            var certToSign = Utils.FromBase64(certBase64);
 
             logger.WriteInParam("docToSign", docToSign);
             logger.WriteInParamAsSHA256("certBase64", certBase64);
@@ -42,7 +42,7 @@ namespace dorleNor.Common.Library
             pathToTarget = Utils.Ansi2Utf8(pathToTarget);
             xpath = Utils.Ansi2Utf8(xpath);
             certBase64 = Utils.Ansi2Utf8(certBase64);
-            var certToSign = Convert.FromBase64String(certBase64);
+            var certToSign = Utils.FromBase64(certBase64);
             password = Utils.Ansi2Utf8(password);
 
             logger.WriteInParam("pathToSource", pathToSource);
@@ -69,7 +69,7 @@ namespace dorleNor.Common.Library
             xpath = Utils.Ansi2Utf8(xpath);
             password = Utils.Ansi2Utf8(password);
             certBase64 = Utils.Ansi2Utf8(certBase64);
-            var certToSign = Convert.FromBase64String(certBase64);
+            var certToSign = Utils.FromBase64(certBase64);
 
             logger.WriteInParam("docToSign", docToSign);
             logger.WriteInParam("xpath", xpath);

@@ -85,7 +85,8 @@ namespace dorleNor.Common.Library
 			// on the streams; both get the same value.
 			client.Timeout = timeout;
 			client.ReadWriteTimeout = timeout;
-			logger.WriteInfo($"Nagłówki żądania: {Environment.NewLine}{client.Headers}");
+			// The bearer token is a secret, so only the other headers are logged with their values.
+			logger.WriteInfo($"Nagłówki żądania: {Environment.NewLine}{string.Concat(client.Headers.AllKeys.Select(k => $"{k}: {(k == "Authorization" ? "***" : client.Headers[k])}{Environment.NewLine}"))}");
 
 			// ContentLength is the UTF-8 byte count, not the character count, so a Polish letter
 			// such as 'ą' counts as two bytes.

@@ -59,9 +59,10 @@ namespace dorleNor.Common.Library
             }
             catch (Exception ex)
             {
-                // Only the input file is removed here; the output temp file created above stays in
-                // place, because this exception is thrown before the try that cleans up both.
+                // Both files are removed here, because this exception is thrown before the try that
+                // cleans up both.
                 Utils.DeleteSafeSilenceFile(tempInFileName);
+                Utils.DeleteSafeSilenceFile(tempOutFileName);
                 throw new SpecialException(string.Format("Wystąpił błąd podczas zapisu pliku {0} z zadaniem podpisu XML: {1}", tempInFileName, ex.Message));
             }
 
@@ -80,11 +81,15 @@ namespace dorleNor.Common.Library
                 }
                 catch (Exception ex)
                 {
+                    Utils.DeleteSafeSilenceFile(tempInFileName);
+                    Utils.DeleteSafeSilenceFile(tempOutFileName);
                     throw new SpecialException(string.Format("Wystąpił błąd podczas sprawdzania dostępności pliku {0}: {1}", jarName, ex));
                 }
             }
             if (jarFileName == null)
             {
+                Utils.DeleteSafeSilenceFile(tempInFileName);
+                Utils.DeleteSafeSilenceFile(tempOutFileName);
                 throw new SpecialException("Brakuje pliku uruchomieniowego jar");
             }
             logger.WriteInfo("Znaleziono plik uruchomieniowy jar: " + jarFileName);
@@ -199,6 +204,11 @@ namespace dorleNor.Common.Library
                         }
                         else
                         {
+                            // The child is stopped, so it does not outlive the call and its temp files.
+                            if (!process.HasExited)
+                            {
+                                process.Kill();
+                            }
                             throw new SpecialException("Przekroczony czas operacji (timeout).");
                         }
                     }

@@ -9,7 +9,10 @@ namespace dorleNor.Common.Library.Tests
 {
     public class AppRegTests
     {
-        private static readonly Lazy<X509Certificate2> DeviceCertificate = new Lazy<X509Certificate2>(() =>
+        /// <summary>
+        /// A device certificate that this machine does not trust (the trusted one is P1Tests.ServerCertificate).
+        /// </summary>
+        private static readonly Lazy<X509Certificate2> UntrustedCertificate = new Lazy<X509Certificate2>(() =>
         {
             var pair = CertificateTests.TlsPair("CN=localhost");
             return new X509Certificate2(Convert.FromBase64String(CertificateTests.P12(pair, "dev")), "dev");
@@ -49,7 +52,7 @@ namespace dorleNor.Common.Library.Tests
         [InlineData("hp", 2, "The remote server returned an error: (401) Unauthorized.")]
         public void RegisterApp_ThenRemoveApp_OnDevice(string vendor, int vendorId, string wrongPasswordMessage)
         {
-            var device = new Devices.Device(vendor, 18600 + vendorId, "haslo", DeviceCertificate.Value);
+            var device = new Devices.Device(vendor, 18600 + vendorId, "haslo", P1Tests.ServerCertificate.Value);
             try
             {
                 string address = "localhost:" + (18600 + vendorId);
@@ -71,6 +74,17 @@ namespace dorleNor.Common.Library.Tests
                 device.Stop();
             }
 
+            device = new Devices.Device(vendor, 18600 + vendorId, "haslo", UntrustedCertificate.Value);
+            try
+            {
+                Assert.False((bool)Run("localhost:" + (18600 + vendorId), vendorId, "haslo", true)["Result"]);
+                Assert.Empty(device.Apps);
+            }
+            finally
+            {
+                device.Stop();
+            }
+
             Assert.False((bool)Run("localhost:18699", vendorId, "haslo", true)["Result"]);
         }
 
@@ -80,8 +94,9 @@ namespace dorleNor.Common.Library.Tests
             string device = Path.Combine(Path.GetDirectoryName(typeof(AppReg.models.InstallData).Assembly.Location), "Tools\\Brother\\SettingCommand", "devices", "127.0.0.5");
             Directory.CreateDirectory(device);
             File.WriteAllText(Path.Combine(device, "password"), "haslo");
-            File.WriteAllText(Path.Combine(device, "Setting.json"), "{\"settings\":{\"administrator\":{\"solutions\":{\"solutions_application_entry\":{\"menu\":["
-                + "{\"application_id\":\"\",\"display_name\":\"\",\"url\":\"\",\"argument\":\"\"}]}}},\"network\":{\"certificate\":{\"ca_certificate\":[null]}}}}");
+            string setting = "{\"settings\":{\"administrator\":{\"solutions\":{\"solutions_application_entry\":{\"menu\":["
+                + "{\"application_id\":\"\",\"display_name\":\"\",\"url\":\"\",\"argument\":\"\"}]}}},\"network\":{\"certificate\":{\"ca_certificate\":[null]}}}}";
+            File.WriteAllText(Path.Combine(device, "Setting.json"), setting);
             string certificate = CertificateTests.TlsPair("CN=ca").certificate;
 
             Assert.True((bool)Run("127.0.0.5", 5, "haslo", true, certificate)["Result"]);
@@ -93,6 +108,12 @@ namespace dorleNor.Common.Library.Tests
             settings = JObject.Parse(File.ReadAllText(Path.Combine(device, "Setting.json")));
             Assert.Equal("", (string)settings.SelectToken("settings.administrator.solutions.solutions_application_entry.menu[0].application_id"));
             Assert.False(File.Exists(Path.Combine(device, "ca_certificate1.bin")));
+
+            // A free (null) slot before the device's certificate entry.
+            File.WriteAllText(Path.Combine(device, "Setting.json"), setting.Replace("[null]", "[null,{\"certificate_id\":2,\"content_file\":\"ca_certificate2.bin\"}]"));
+            File.WriteAllText(Path.Combine(device, "ca_certificate2.bin"), certificate);
+            Assert.True((bool)Run("127.0.0.5", 5, "haslo", false, certificate)["Result"]);
+            Assert.False(File.Exists(Path.Combine(device, "ca_certificate2.bin")));
 
             Assert.StartsWith("Błąd komendy retrieve", (string)Run("127.0.0.5", 5, "zle", true, certificate)["Message"]);
             Assert.StartsWith("Błąd komendy retrieve", (string)Run("127.0.0.9", 5, "haslo", true, certificate)["Message"]);

@@ -30,6 +30,14 @@ namespace dorleNor.Common.Library.Tests
 
         private static string Base64(string text) => Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
 
+        /// <summary>The signed document that a returned TaskList holds in its SignatureToCreate.</summary>
+        private static XmlDocument SignedDocument(string taskList)
+        {
+            var document = Load(taskList);
+            Assert.Equal("TaskList", document.DocumentElement.LocalName);
+            return Load(Encoding.UTF8.GetString(Convert.FromBase64String(document.SelectSingleNode("//*[local-name()='SignatureToCreate']").InnerText.Trim())));
+        }
+
         [Fact]
         public void SignDocExport_SignsVerifiably_OrReturnsOnlyTheSignature()
         {
@@ -53,6 +61,9 @@ namespace dorleNor.Common.Library.Tests
 
             Assert.False(ExportKIR.SignDocXPathExport("<r/>", "/r/[", false, true, false, false, Pin, out errorDesc, out _));
             Assert.Equal("Niepoprawny XPath.", errorDesc);
+
+            Assert.False(ExportKIR.SignDocXPathExport("<r><a>1</a>", "/r/a", false, true, false, false, Pin, out errorDesc, out _));
+            Assert.Contains("XmlException", errorDesc);
         }
 
         [Fact]
@@ -62,7 +73,7 @@ namespace dorleNor.Common.Library.Tests
                 "<DataEmbedding>true</DataEmbedding></MakeSigningTaskProperties><DataToSign><Base64Binary>" + Base64("<deklaracja><kwota>120</kwota></deklaracja>") +
                 "</Base64Binary></DataToSign></MakeSigningTask></MakeTaskList>";
             Assert.True(ExportKIR.MakeTaskListExport(makeTaskList, true, true, false, false, Pin, out string errorDesc, out string xml), errorDesc);
-            var document = Load(xml);
+            var document = SignedDocument(xml);
             Assert.Equal("deklaracja", document.DocumentElement.Name);
             Assert.True(UniversalSignTests.Verifies(document));
         }
@@ -73,7 +84,7 @@ namespace dorleNor.Common.Library.Tests
             string taskList = "<TaskList><SigningTask Format=\"EPO-XAdES-BES\" DataEmbedding=\"true\"><SigningTaskItem Id=\"ID-1\"><DataToSign><Base64Binary>" +
                 Base64("<zeznanie rok=\"2026\"/>") + "</Base64Binary></DataToSign><SignatureToCreate><Base64Binary/></SignatureToCreate></SigningTaskItem></SigningTask></TaskList>";
             Assert.True(ExportKIR.TaskListExport(taskList, false, true, false, false, Pin, out string errorDesc, out string xml), errorDesc);
-            Assert.True(UniversalSignTests.Verifies(Load(xml)));
+            Assert.True(UniversalSignTests.Verifies(SignedDocument(xml)));
 
             Assert.False(ExportKIR.TaskListExport("<MakeTaskList/>", false, true, false, false, Pin, out errorDesc, out xml));
             Assert.Equal("Dokument nie jest listą zadań (TaskList).", errorDesc);
@@ -99,10 +110,13 @@ namespace dorleNor.Common.Library.Tests
         [Fact]
         public void eDeklaracjeExport_SignsTheDeclaration()
         {
-            Assert.True(ExportKIR.eDeklaracjeExport("<Deklaracja><Podatek>15</Podatek></Deklaracja>", true, true, false, false, false, Pin, out string errorDesc, out string xml), errorDesc);
+            Assert.True(ExportKIR.eDeklaracjeExport("<Deklaracja><Podatek>15</Podatek></Deklaracja>", true, true, true, false, false, Pin, out string errorDesc, out string xml), errorDesc);
             var document = Load(xml);
             Assert.Equal("Deklaracja", document.DocumentElement.Name);
             Assert.True(UniversalSignTests.Verifies(document));
+
+            Assert.True(ExportKIR.eDeklaracjeExport("<Deklaracja><Podatek>15</Podatek></Deklaracja>", true, true, false, false, false, Pin, out errorDesc, out xml), errorDesc);
+            Assert.Equal("Deklaracja", SignedDocument(xml).DocumentElement.Name);
         }
 
         [Fact]

@@ -18,7 +18,7 @@ namespace dorleNor.Common.Library.Tests
         /// <summary>
         /// A server certificate for localhost, trusted by Mono (cert-sync) as the client code requires.
         /// </summary>
-        private static readonly Lazy<X509Certificate2> ServerCertificate = new Lazy<X509Certificate2>(() =>
+        internal static readonly Lazy<X509Certificate2> ServerCertificate = new Lazy<X509Certificate2>(() =>
         {
             var pair = CertificateTests.TlsPair("CN=localhost,O=" + Guid.NewGuid());
             string path = Path.GetTempFileName();
@@ -32,9 +32,11 @@ namespace dorleNor.Common.Library.Tests
         [InlineData("<e:ZapisEpizodowRequest xmlns:e=\"http://pib.nio.pl/uslugi/epizody\"><e:epizod>2</e:epizod></e:ZapisEpizodowRequest>")]
         public void SignKRN_GivesEnvelopeWhoseSignaturesVerify(string document)
         {
-            Assert.True(ExportKRN.SignKRN(document, UniversalSignTests.P12.Value, "haslo", 5, out string errorDesc, out string soap), errorDesc);
+            Assert.True(ExportKRN.SignKRN(document, UniversalSignTests.P12.Value, "haslo", 7, out string errorDesc, out string soap), errorDesc);
             var envelope = new XmlDocument { PreserveWhitespace = true };
             envelope.LoadXml(soap);
+            var conditions = (XmlElement)envelope.GetElementsByTagName("Conditions", "urn:oasis:names:tc:SAML:2.0:assertion")[0];
+            Assert.Equal(TimeSpan.FromMinutes(7), DateTime.Parse(conditions.GetAttribute("NotOnOrAfter")) - DateTime.Parse(conditions.GetAttribute("NotBefore")));
             var certificate = new X509Certificate2(Convert.FromBase64String(envelope.GetElementsByTagName("BinarySecurityToken", "http://docs.oasis-open.org/wss/2004/01/oasis-200401-wss-wssecurity-secext-1.0.xsd")[0].InnerText));
             var signatures = envelope.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl);
             Assert.Equal(2, signatures.Count);
@@ -66,6 +68,10 @@ namespace dorleNor.Common.Library.Tests
             digest.AddReference(bodyReference);
             digest.ComputeSignature();
             Assert.Contains("<ds:DigestValue>" + Convert.ToBase64String(bodyReference.DigestValue) + "</ds:DigestValue>", soap);
+
+            // A second element with the Body's wsu:Id makes the reference ambiguous: it resolves to neither.
+            body.ParentNode.AppendChild(body.CloneNode(true));
+            Assert.Null(new SignedXmlWithIdKrn(envelope).GetIdElement(envelope, body.GetAttribute("Id", WSU)));
 
             Assert.False(ExportKRN.SignKRN("ZapisEpizodowRequest", UniversalSignTests.P12.Value, "haslo", 5, out errorDesc, out soap));
             Assert.StartsWith("Wystąpił błąd podczas podpisu wiadomości do eKRN", errorDesc);

@@ -94,6 +94,9 @@ namespace dorleNor.Common.Library.Tests
             Assert.False(ExportPZ.PZSignDocExport("<a/>", new string('x', 1025), false, P12, "haslo", "http://ok", "http://blad", out errorDesc, out _));
             Assert.StartsWith("Informacja dodatkowa nie może być dłuższa niż", errorDesc);
 
+            Assert.False(ExportPZ.PZSignDocExport("<a/>", "info", false, "nie Base64", "haslo", "http://ok", "http://blad", out errorDesc, out _));
+            Assert.StartsWith("Błąd odczytu certyfikatu", errorDesc);
+
             Assert.False(ExportPZ.PZSignDocExport("tekst", "info", false, P12, "haslo", "http://ok", "http://blad", out errorDesc, out _));
             Assert.Equal("Wystąpił błąd komunikacji o kodzie HTTP: 500", errorDesc);
 

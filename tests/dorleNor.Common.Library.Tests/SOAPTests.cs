@@ -30,6 +30,9 @@ namespace dorleNor.Common.Library.Tests
 
             Assert.False(ExportSOAP.SignEnvelope(Envelope12, UniversalSignTests.P12.Value, "zle", "Body-1", null, 5, out string errorDesc, out _));
             Assert.StartsWith("Błąd odczytu certyfikatu", errorDesc);
+
+            Assert.False(ExportSOAP.SignEnvelope(Envelope12, "nie Base64", "haslo", "Body-1", null, 5, out errorDesc, out _));
+            Assert.StartsWith("Błąd odczytu certyfikatu", errorDesc);
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Xml;
@@ -50,6 +51,25 @@ namespace dorleNor.Common.Library.Tests
             Assert.True(UniversalSignTests.Verifies(document));
         }
 
+        private class LogConfig : IConfig
+        {
+            public bool LogEnable => true;
+
+            public string LogPath { get; set; }
+        }
+
+        [Fact]
+        public void Logger_WritesAPinSoThatItsPlainHashIsNotInTheLog()
+        {
+            string log = Path.GetTempFileName();
+            var logger = (Logger)Activator.CreateInstance(typeof(Logger), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { new LogConfig { LogPath = log } }, null);
+            logger.WriteInParamAsSHA256("pin", "1234");
+            logger.WriteInParamAsSHA256("pin", "1234");
+            string[] lines = File.ReadAllLines(log);
+            Assert.Equal(lines[0], lines[1]);
+            Assert.DoesNotContain(Utils.ComputeSHA256(System.Text.Encoding.UTF8.GetBytes("1234")), lines[0]);
+        }
+
         [Fact]
         public void SmartCard_WrongPinOrMissingToken_AreReported()
         {
@@ -95,6 +115,12 @@ namespace dorleNor.Common.Library.Tests
                 UseToken("uniewazniona");
                 Assert.False(ExportSmartCard.SmartCardlSignDocExport("<a>1</a>", "1234", true, true, false, out errorDesc, out _));
                 Assert.Equal("Brak certyfikatów kwalifikowanych. Certyfikat został unieważniony. ", errorDesc);
+
+                // A list that the CA did not sign does not count, whatever it lists.
+                crl = File.ReadAllBytes(Path.Combine(tokens, "ca", "obca.crl"));
+                Assert.False(ExportSmartCard.SmartCardlSignDocExport("<a>1</a>", "1234", true, true, false, out errorDesc, out _));
+                Assert.Contains("Nieprawidłowy podpis listy CRL", errorDesc);
+                crl = File.ReadAllBytes(Path.Combine(tokens, "ca", "ca.crl"));
 
                 UseToken("dwa");
                 foreach (bool onlyQualified in new[] { true, false })

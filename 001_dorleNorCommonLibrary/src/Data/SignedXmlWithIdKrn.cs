@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;
@@ -37,9 +38,10 @@ namespace dorleNor.Common.Library.Data
         var nsManager = new XmlNamespaceManager(doc.NameTable);
         nsManager.AddNamespace("wsu", wsse);
 
-        // Returns the first element in document order whose wsu:Id equals id, or null when none
-        // does.
-        ret = doc.SelectSingleNode("//*[@wsu:Id=\"" + id + "\"]", nsManager) as XmlElement;
+        // Returns the only element whose wsu:Id equals id, or null when none or several do. The id
+        // is compared as a value and never becomes part of the query.
+        var matches = doc.SelectNodes("//*[@wsu:Id]", nsManager).OfType<XmlElement>().Where(e => e.GetAttribute("Id", wsse) == id).ToList();
+        ret = matches.Count == 1 ? matches[0] : null;
       }
       return ret;
     }

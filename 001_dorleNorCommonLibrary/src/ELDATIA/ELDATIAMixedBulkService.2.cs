@@ -53,7 +53,15 @@ namespace dorleNor.Common.Library.ELDATIA
 			{
 				var client = new MixedBulkServicesClient(GetBinding(), GetEndpointAddress(UrlTypes.MixedBulk));
 				ConfigureServiceClient<IMixedBulkServices>(client);
-				return serviceCallFunc(client);
+				// The client is released after the call, whether it succeeded or threw.
+				try
+				{
+					return serviceCallFunc(client);
+				}
+				finally
+				{
+					client.Abort();
+				}
 			});
 		}
 

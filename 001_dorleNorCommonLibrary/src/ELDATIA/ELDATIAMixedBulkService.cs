@@ -86,7 +86,15 @@ namespace dorleNor.Common.Library.ELDATIA
             {
                 var client = new MixedBulkServicesClient(GetBinding(), GetEndpointAddress(UrlTypes.MixedBulk));
                 this.ConfigureServiceClient(client);
-                return serviceCallFunc(client);
+                // The client is released after the call, whether it succeeded or threw.
+                try
+                {
+                    return serviceCallFunc(client);
+                }
+                finally
+                {
+                    client.Abort();
+                }
             });
         }
 

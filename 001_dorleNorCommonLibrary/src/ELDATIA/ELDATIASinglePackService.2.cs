@@ -28,7 +28,15 @@ namespace dorleNor.Common.Library.ELDATIA
 			{
 				var client = new SinglePackServicesClient(GetBinding(), GetEndpointAddress(UrlTypes.SinglePack));
 				ConfigureServiceClient<ISinglePackServices>(client);
-				return serviceCallFunc(client);
+				// The client is released after the call, whether it succeeded or threw.
+				try
+				{
+					return serviceCallFunc(client);
+				}
+				finally
+				{
+					client.Abort();
+				}
 			});
 		}
 

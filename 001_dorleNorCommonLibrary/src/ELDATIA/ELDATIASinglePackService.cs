@@ -51,7 +51,15 @@ namespace dorleNor.Common.Library.ELDATIA
             { 
                 var client = new SinglePackServicesClient(GetBinding(), GetEndpointAddress(UrlTypes.SinglePack));
                 this.ConfigureServiceClient(client);
-                return serviceCallFunc(client);
+                // The client is released after the call, whether it succeeded or threw.
+                try
+                {
+                    return serviceCallFunc(client);
+                }
+                finally
+                {
+                    client.Abort();
+                }
             });
         }
 

@@ -32,6 +32,7 @@ namespace dorleNor.Common.Library.Exports
                 envelope,
                 certBase64,
                 password,
+                assertionValidTime,
                 out errorDesc,
                 out soapResult
             );

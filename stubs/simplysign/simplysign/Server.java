@@ -1,6 +1,6 @@
 // Stand-in for the SimplySign cloud signature service that SimplySignService, SimplySignXAdESService
 // and SimplySignPAdESService call (README: stubs/simplysign). An HTTP server on localhost that
-// issues API tokens for one client, user and password (OAuth password grant), lists the user's
+// issues API tokens for one client, user and password (OAuth password grant, form-encoded body), lists the user's
 // cloud card certificate as a task result, signs XML (XAdES-BES enveloped, multipart request, as a
 // task polled until 303) and PDF (PAdES, JSON-RPC "sign") with the card's key, and refuses a wrong
 // password, token, card, PIN or certificate. The card's key and certificate (Jan Kowalski, PESEL
@@ -77,7 +77,7 @@ public class Server {
             byte[] body = exchange.getRequestBody().readAllBytes();
             if (path.equals("/idp/oauth2.0/accessToken")) {
                 Map<String, String> query = new HashMap<>();
-                for (String pair : exchange.getRequestURI().getRawQuery().split("&")) {
+                for (String pair : new String(body, StandardCharsets.UTF_8).split("&")) {
                     String[] parts = pair.split("=", 2);
                     query.put(parts[0], URLDecoder.decode(parts.length > 1 ? parts[1] : "", StandardCharsets.UTF_8));
                 }

@@ -189,7 +189,7 @@ namespace AppReg.service.vendor
                     }
                     else
                     {
-                        int certIndex = certList.FindIndex(x => ((dynamic)x).content_file == deviceCert);
+                        int certIndex = certList.FindIndex(x => x != null && ((dynamic)x).content_file == deviceCert);
                         if (certIndex != -1)
                         {
                             // Only content_file is cleared on removal; the entry itself stays in

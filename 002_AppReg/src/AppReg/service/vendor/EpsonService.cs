@@ -1,6 +1,7 @@
 using AppReg.models;
 using log4net;
 using System.Net;
+using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using VendorHandler.Epson.EpsonOpenPlatform;
 using VendorHandler.Epson.EpsonOpenPlatform.AccessControl;
@@ -36,7 +37,7 @@ namespace AppReg.service.vendor
 
         private bool configure(bool install, Device device, InstallData data)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => x == SslPolicyErrors.None;
             ConnectionService connectionService = new ConnectionService(device.Address, "", data.Password);
             string accessToken = DALOffice.Utils.MD5Ex.ComputeMd5String("elvelix_scan_" + data.DeviceId);
             string url = string.Format("https://{0}:{1}/{2}/default", data.ServerAddress, data.ServerSecurePort, data.VendorUrl);

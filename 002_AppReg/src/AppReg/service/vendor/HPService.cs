@@ -30,7 +30,7 @@ namespace AppReg.service.vendor
 
         public bool RegisterApp(Device device, InstallData data)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => x == SslPolicyErrors.None;
             WebRequest.RegisterPrefix("https://" + device.Address, new xreglib.utils.WebRequestCreator());
 
             try
@@ -62,7 +62,7 @@ namespace AppReg.service.vendor
 
         public bool RemoveApp(Device device, InstallData data)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => true;
+            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => x == SslPolicyErrors.None;
             WebRequest.RegisterPrefix("https://" + device.Address, new xreglib.utils.WebRequestCreator());
 
             try

@@ -36,7 +36,7 @@ namespace AppReg.service.vendor
             
             try
             {
-                ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+                ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 RegistrationServiceHelper helper = CreateRegClient(data);
                 PutRegistrationRequest request = new PutRegistrationRequest();
                 request.entry = entry;
@@ -66,7 +66,7 @@ namespace AppReg.service.vendor
             string name = "elvelix_scan_" + data.Uuid;
             try
             {
-                ServicePointManager.ServerCertificateValidationCallback += (sender, cert, chain, sslPolicyErrors) => true;
+                ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
                 RegistrationServiceHelper helper = CreateRegClient(data);
                 helper.Connect();
 

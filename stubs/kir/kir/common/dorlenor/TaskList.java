@@ -11,7 +11,6 @@ package kir.common.dorlenor;
 import java.io.ByteArrayInputStream;
 import java.io.ByteArrayOutputStream;
 import java.io.File;
-import java.net.URLDecoder;
 import java.nio.charset.StandardCharsets;
 import java.nio.file.Files;
 import java.security.MessageDigest;
@@ -267,10 +266,9 @@ public class TaskList {
         return "URI".equals(value.getLocalName()) ? Files.readAllBytes(file(value)) : Base64.getMimeDecoder().decode(value.getTextContent().trim());
     }
 
-    /** The file of a "file:///" URI whose path is escaped as a whole (KirHelper.PreparePath). */
+    /** The file of a "file:" URI (KirHelper.PreparePath). */
     private static java.nio.file.Path file(Element uri) {
-        String path = URLDecoder.decode(uri.getTextContent().trim().substring("file:///".length()), StandardCharsets.UTF_8);
-        return new File(path).toPath();
+        return java.nio.file.Paths.get(java.net.URI.create(uri.getTextContent().trim()));
     }
 
     private static Element add(Element parent, String name) {
