@@ -220,7 +220,8 @@ namespace dorleNor.Common.Library
                 throw new Exception("Brak adresu URL usługi OCSP.");
             }
 
-            var ocspRequest = GenerateOcspRequest(issuerCert, certificate.SerialNumber).GetEncoded();
+            var request = GenerateOcspRequest(issuerCert, certificate.SerialNumber);
+            var ocspRequest = request.GetEncoded();
 
             logger.WriteInfo($"Żądanie OCSP: {Convert.ToBase64String(ocspRequest)}");
 
@@ -231,7 +232,7 @@ namespace dorleNor.Common.Library
                 var basicOcspResp = (BasicOcspResp)ocspResp.GetResponseObject();
                 // A nonce in the response must be the one sent, so an old response cannot be replayed.
                 var nonce = basicOcspResp.GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce);
-                if (nonce != null && !nonce.Equals(new OcspReq(ocspRequest).GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce)))
+                if (nonce != null && !nonce.Equals(request.GetExtensionValue(OcspObjectIdentifiers.PkixOcspNonce)))
                 {
                     throw new Exception("Nieprawidłowy nonce odpowiedzi OCSP");
                 }
@@ -295,7 +296,7 @@ namespace dorleNor.Common.Library
             }
 
             // A responder other than the CA itself must hold the OCSP-signing key purpose.
-            if (!signerCert.Equals(issuerCert) && (signerCert.GetExtendedKeyUsage() == null || !signerCert.GetExtendedKeyUsage().Contains(KeyPurposeID.id_kp_OCSPSigning)))
+            if (!signerCert.Equals(issuerCert) && !(signerCert.GetExtendedKeyUsage()?.Contains(KeyPurposeID.id_kp_OCSPSigning) ?? false))
             {
                 throw new Exception("Sygnatariusz OCSP nie jest uprawniony do podpisywania odpowiedzi");
             }
