@@ -227,7 +227,7 @@ namespace dorleNor.Common.Library
 
             var ocspResp = new OcspResp(CertificatesApiClient.PostOcsp(ocspRequest, ocspUrl));
 
-            if (ocspResp.Status == 0)
+            if (ocspResp.Status == OcspRespStatus.Successful)
             {
                 var basicOcspResp = (BasicOcspResp)ocspResp.GetResponseObject();
                 // A nonce in the response must be the one sent, so an old response cannot be replayed.
@@ -364,9 +364,9 @@ namespace dorleNor.Common.Library
             //
             oids.Add(OcspObjectIdentifiers.PkixOcspNonce);
 
-            byte[] ASN1_OID_OCSP_REQUEST_PARAM_NONCE = SecureRandom.GetNextBytes(new SecureRandom(), 16);
-            DerOctetString testOID = new DerOctetString(new DerOctetString(ASN1_OID_OCSP_REQUEST_PARAM_NONCE));
-            values.Add(OcspObjectIdentifiers.PkixOcspNonce, new Org.BouncyCastle.Asn1.X509.X509Extension(false, testOID));
+            byte[] nonce = SecureRandom.GetNextBytes(new SecureRandom(), 16);
+            DerOctetString nonceValue = new DerOctetString(new DerOctetString(nonce));
+            values.Add(OcspObjectIdentifiers.PkixOcspNonce, new Org.BouncyCastle.Asn1.X509.X509Extension(false, nonceValue));
 
             ocspGen.SetRequestExtensions(new X509Extensions(oids, values));
 

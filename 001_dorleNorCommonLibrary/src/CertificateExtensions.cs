@@ -43,15 +43,15 @@ namespace dorleNor.Common.Library
 				{
 					// The extension with this OID goes to the OCSP URL parser and the one checked
 					// below to the CRL parser; extensions with any other OID are ignored.
-					if (enumerator.Current.Oid.Value == "1.3.6.1.5.5.7.1.1" && string.IsNullOrEmpty(ocspAddress))
+					if (enumerator.Current.Oid.Value == BouncyCastleHelper.AIA_OID && string.IsNullOrEmpty(ocspAddress))
 					{
-						List<string> accesLocations = BouncyCastleHelper.GetOCSPUrl(enumerator.Current.RawData);
-						if (accesLocations.AnyLazy())
+						List<string> accessLocations = BouncyCastleHelper.GetOCSPUrl(enumerator.Current.RawData);
+						if (accessLocations.AnyLazy())
 						{
-							ocspAddress = accesLocations.First();
+							ocspAddress = accessLocations.First();
 						}
 					}
-					else if (string.IsNullOrEmpty(crlAddress) && enumerator.Current.Oid.Value == "2.5.29.31" && string.IsNullOrEmpty(crlAddress))
+					else if (enumerator.Current.Oid.Value == BouncyCastleHelper.CRL_OID && string.IsNullOrEmpty(crlAddress))
 					{
 						List<string> crl = BouncyCastleHelper.GetCrlUrl(enumerator.Current.RawData);
 						if (crl.AnyLazy())

@@ -15,14 +15,14 @@ namespace dorleNor.Common.Library
         /// <param name="value">Dane do odszyfrowania (Base64)</param>
         /// <param name="password">Hasło do algorytmu szyfrującego</param>
         /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
-        /// <param name="encryptedContent">(zwracany parametr) Dane odszyfrowane</param>
+        /// <param name="decryptedContent">(zwracany parametr) Dane odszyfrowane</param>
         /// <returns>
         /// True - w przypadku powodzenia deszyfrowania
         /// False - w przypadku błędu deszyfrowania, patrz errorDesc
         /// </returns>
-        internal static bool DecryptAES128(string value, string password, out string errorDesc, out string encryptedContent)
+        internal static bool DecryptAES128(string value, string password, out string errorDesc, out string decryptedContent)
         {
-            errorDesc = encryptedContent = null;
+            errorDesc = decryptedContent = null;
 
             try
             {
@@ -31,7 +31,7 @@ namespace dorleNor.Common.Library
                 using (var transform = GetAES128Transform(password, asDecryptor: true))
                 {
                     byte[] result = transform.TransformFinalBlock(value2Bytes, 0, value2Bytes.Length);
-                    encryptedContent = Encoding.UTF8.GetString(result);
+                    decryptedContent = Encoding.UTF8.GetString(result);
                     return true;
                 }
             }
@@ -50,14 +50,14 @@ namespace dorleNor.Common.Library
         /// <param name="value">Dane do zaszyfrowania</param>
         /// <param name="password">Hasło do algorytmu szyfrującego</param>
         /// <param name="errorDesc">(zwracany parametr) Opis wyjątku, gdy wystąpi</param>
-        /// <param name="decryptedContent">(zwracany parametr) Dane zaszyfrowane (Base64)</param>
+        /// <param name="encryptedContent">(zwracany parametr) Dane zaszyfrowane (Base64)</param>
         /// <returns>
         /// True - w przypadku powodzenia szyfrowania
         /// False - w przypadku błędu szyfrowania, patrz errorDesc
         /// </returns>
-        internal static bool EncryptAES128(string value, string password, out string errorDesc, out string decryptedContent)
+        internal static bool EncryptAES128(string value, string password, out string errorDesc, out string encryptedContent)
         {
-            errorDesc = decryptedContent = null;
+            errorDesc = encryptedContent = null;
 
             try
             {
@@ -66,7 +66,7 @@ namespace dorleNor.Common.Library
                 using (var transform = GetAES128Transform(password, asDecryptor: false))
                 {
                     byte[] result = transform.TransformFinalBlock(value2Bytes, 0, value2Bytes.Length);
-                    decryptedContent = Convert.ToBase64String(result);
+                    encryptedContent = Convert.ToBase64String(result);
                     return true;
                 }
             }

@@ -70,17 +70,17 @@ namespace dorleNor.Common.Library
         // Wczytanie certyfikatu PKCS12
         var cert = CertificateHelper.ReadCertificate(Convert.FromBase64String(certBase64), password, ref errorDesc, true, true, shaHash);
 
-        (var hashAlgorithmDelegate, var name) = GetHashAlgorithm(shaHash);
+        (var hashAlgorithm, var name) = GetHashAlgorithm(shaHash);
         // The data is hashed once here as UTF-8. Both key types then sign this digest rather than
         // the raw text.
-        var signed = hashAlgorithmDelegate.ComputeHash(Encoding.UTF8.GetBytes(dataToSign));
+        var hash = hashAlgorithm.ComputeHash(Encoding.UTF8.GetBytes(dataToSign));
         byte[] signature_array;
         var privateKey = cert.GetRSAPrivateKey();
         if (privateKey != null)
         {
           // RSA keys always use PSS padding. The hash name must match the algorithm that produced
           // the digest above.
-          signature_array = privateKey.SignHash(signed, name, RSASignaturePadding.Pss);
+          signature_array = privateKey.SignHash(hash, name, RSASignaturePadding.Pss);
         }
         else
         {
@@ -88,7 +88,7 @@ namespace dorleNor.Common.Library
           // type is present, the method returns false.
           var ecPrivateKey = cert.GetECDsaPrivateKey();
           if (ecPrivateKey != null)
-            signature_array = ecPrivateKey.SignHash(signed);
+            signature_array = ecPrivateKey.SignHash(hash);
           else
             throw new Exception("Nie można wyodrębnić klucza prywatnego");
         }

@@ -21,14 +21,14 @@ namespace dorleNor.Common.Library
 
 		public static string CreateStatementToSign(string docToSign)
 		{
-			string deClarationToSign = new Oswiadczenie(docToSign).ToXmlDocumentString(false);
+			string declarationToSign = new Oswiadczenie(docToSign).ToXmlDocumentString(false);
 			// The statement is signed in the EPO-XAdES-BES format, with its UTF-8 bytes as the
 			// data and a Base64 signature requested.
-			return CommonSignTaskList("EPO-XAdES-BES", true, true, deClarationToSign).ToXmlDocumentString();
+			return CommonSignTaskList("EPO-XAdES-BES", true, true, declarationToSign).ToXmlDocumentString();
 		}
 
 		public static TaskListType CommonSignTaskList(string signFormat,
-			bool encodingToSign, bool base64signtaure, string toSign, string createdSign = null)
+			bool encodingToSign, bool base64Signature, string toSign, string createdSign = null)
 		{
 			TaskListType taskList = new TaskListType();
 			SigningTaskType pkcs7DetatchedSigningTask = new SigningTaskType();
@@ -55,9 +55,9 @@ namespace dorleNor.Common.Library
 			{
 				pkcs7DetatchedSigningTaskItem.SignatureToCreate.Item = createdSign;
 			}
-			// When base64signtaure is true, the Base64 placeholder replaces any createdSign set
+			// When base64Signature is true, the Base64 placeholder replaces any createdSign set
 			// just above, so createdSign takes effect only when it is false.
-			if (base64signtaure)
+			if (base64Signature)
 			{
 				pkcs7DetatchedSigningTaskItem.SignatureToCreate.Item = new SigningTaskItemTypeSignatureToCreateBase64Binary();
 			}

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.Xml.XPath;
-using dorleNor.Common.Library.PZReferences.MutliSign;
+using dorleNor.Common.Library.PZReferences.MultiSign;
 using dorleNor.Common.Library.PZReferences.SingleSign;
 using dorleNor.Common.Library.PZReferences.Verify;
 using dorleNor.Common.Library.Xml;

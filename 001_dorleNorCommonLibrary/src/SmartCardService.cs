@@ -174,9 +174,9 @@ namespace dorleNor.Common.Library
                 return true;
 
             }
-            catch (SpecialException exc2)
+            catch (SpecialException exc)
             {
-                errorDesc = exc2.Message;
+                errorDesc = exc.Message;
             }
             catch (Exception e)
             {
@@ -340,9 +340,9 @@ namespace dorleNor.Common.Library
                     errorDesc = "Zły XPath.";
                 }
             }
-            catch (SpecialException exc1)
+            catch (SpecialException exc)
             {
-                errorDesc = exc1.Message;
+                errorDesc = exc.Message;
             }
             catch (Exception e)
             {

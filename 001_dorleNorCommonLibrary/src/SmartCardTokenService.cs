@@ -180,21 +180,21 @@ namespace dorleNor.Common.Library
         {
             // The cast requires an RSA public key. A certificate with any other key type throws
             // InvalidCastException here.
-            System.Security.Cryptography.RSAParameters param21 = ((System.Security.Cryptography.RSACryptoServiceProvider)certInfo.Certificate.PublicKey.Key).ExportParameters(false);
-            logger.WriteInfo("Cert public exponent:" + Convert.ToBase64String(param21.Exponent));
-            logger.WriteInfo("Cert modulus:" + Convert.ToBase64String(param21.Modulus));
+            System.Security.Cryptography.RSAParameters rsaParameters = ((System.Security.Cryptography.RSACryptoServiceProvider)certInfo.Certificate.PublicKey.Key).ExportParameters(false);
+            logger.WriteInfo("Cert public exponent:" + Convert.ToBase64String(rsaParameters.Exponent));
+            logger.WriteInfo("Cert modulus:" + Convert.ToBase64String(rsaParameters.Modulus));
         }
 
         protected override void LogPrivateKeys(ISession session, IList<IObjectHandle> privateKeys, Logger logger)
         {
-            List<CKA> ck1 = new List<CKA>() { CKA.CKA_PUBLIC_EXPONENT, CKA.CKA_MODULUS };
+            List<CKA> attributes = new List<CKA>() { CKA.CKA_PUBLIC_EXPONENT, CKA.CKA_MODULUS };
             foreach (IObjectHandle priv in privateKeys)
             {
-                var listA21 = session.GetAttributeValue(priv, ck1);
+                var values = session.GetAttributeValue(priv, attributes);
                 // First throws if the token does not return either attribute. The RSA attributes
                 // must be readable on the private key objects.
-                logger.WriteInfo("Public exponent:" + Convert.ToBase64String(listA21.First(x => x.Type == (ulong)CKA.CKA_PUBLIC_EXPONENT).GetValueAsByteArray()));
-                logger.WriteInfo("Modulus:" + Convert.ToBase64String(listA21.First(x => x.Type == (ulong)CKA.CKA_MODULUS).GetValueAsByteArray()));
+                logger.WriteInfo("Public exponent:" + Convert.ToBase64String(values.First(x => x.Type == (ulong)CKA.CKA_PUBLIC_EXPONENT).GetValueAsByteArray()));
+                logger.WriteInfo("Modulus:" + Convert.ToBase64String(values.First(x => x.Type == (ulong)CKA.CKA_MODULUS).GetValueAsByteArray()));
             }
         }
 

@@ -13,8 +13,8 @@ namespace dorleNor.Common.Library
         /// </summary>
         private SpecialException() { }
 
-        public SpecialException(string messsage)
-            : base(messsage)
+        public SpecialException(string message)
+            : base(message)
         { }
     }
 }

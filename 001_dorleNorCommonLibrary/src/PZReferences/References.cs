@@ -20,7 +20,7 @@ namespace dorleNor.Common.Library.PZReferences.Verify
     }
 }
 
-namespace dorleNor.Common.Library.PZReferences.MutliSign
+namespace dorleNor.Common.Library.PZReferences.MultiSign
 {
     public class InitRequest : PZ.Multisign.initRequestRequest, IPZReference
     {
