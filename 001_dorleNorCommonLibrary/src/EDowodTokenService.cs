@@ -44,14 +44,14 @@ namespace dorleNor.Common.Library
                     // point C_GetFunctionList, then unloaded. If the file cannot be loaded or
                     // lacks that export, the exception is caught below and logged, rather than
                     // being raised from inside Pkcs11Interop's own load.
-                    var ptrUnmanagedLib = Net.Pkcs11Interop.Common.UnmanagedLibrary.Load(DriverPath);
+                    var ptrUnmanagedLib = UnmanagedLibrary.Load(DriverPath);
                     try
                     {
-                        Net.Pkcs11Interop.Common.UnmanagedLibrary.GetFunctionPointer(ptrUnmanagedLib, "C_GetFunctionList");
+                        UnmanagedLibrary.GetFunctionPointer(ptrUnmanagedLib, "C_GetFunctionList");
                     }
                     finally
                     {
-                        Net.Pkcs11Interop.Common.UnmanagedLibrary.Unload(ptrUnmanagedLib);
+                        UnmanagedLibrary.Unload(ptrUnmanagedLib);
                     }
                     pkcs11Library = factories.Pkcs11LibraryFactory.LoadPkcs11Library(factories, DriverPath, AppType.MultiThreaded);
 

@@ -35,8 +35,8 @@ namespace dorleNor.Common.Library
       // Entry and exit use the same label string so their log lines pair up; change both together.
       logger.WriteFuncIn("EDowodPodpisz");
       logger.WriteInParam(nameof (docToSign), docToSign);
-      logger.WriteInParam(nameof (withVerifySign), (object) withVerifySign);
-      logger.WriteInParam(nameof (returnOnlyDigitialSign), (object) returnOnlyDigitialSign);
+      logger.WriteInParam(nameof(withVerifySign), withVerifySign);
+      logger.WriteInParam(nameof(returnOnlyDigitialSign), returnOnlyDigitialSign);
       logger.WriteInParam(nameof (driverPath), driverPath);
       // Any new secret parameter should go through WriteInParamAsSHA256 like pin, not
       // WriteInParam.
@@ -51,7 +51,7 @@ namespace dorleNor.Common.Library
       // The out values are only logged here because the service call assigns them.
       logger.WriteOutParam(nameof (errorDesc), errorDesc);
       logger.WriteOutParam(nameof (xmlResult), xmlResult);
-      logger.WriteFuncOut("EDowodPodpisz", (object) result);
+      logger.WriteFuncOut("EDowodPodpisz", result);
       
       return result;
     }
@@ -72,7 +72,7 @@ namespace dorleNor.Common.Library
       logger.WriteFuncIn("EDowodPodpiszXPath");
       logger.WriteInParam(nameof (docToSign), docToSign);
       logger.WriteInParam(nameof (xpath), xpath);
-      logger.WriteInParam(nameof (withVerifySign), (object) withVerifySign);
+      logger.WriteInParam(nameof(withVerifySign), withVerifySign);
       logger.WriteInParam(nameof (driverPath), driverPath);
       logger.WriteInParamAsSHA256(nameof (pin), pin);
       logger.WriteInParam(nameof (deviceName), deviceName);
@@ -82,7 +82,7 @@ namespace dorleNor.Common.Library
       
       logger.WriteOutParam(nameof (errorDesc), errorDesc);
       logger.WriteOutParam(nameof (xmlResult), xmlResult);
-      logger.WriteFuncOut("EDowodPodpiszXPath", (object) result);
+      logger.WriteFuncOut("EDowodPodpiszXPath", result);
       
       return result;
     }
@@ -113,7 +113,7 @@ namespace dorleNor.Common.Library
       bool result = EDowodService.SignXML(pathToSource, pathToTarget, xpath, pin, true, driverPath, false, deviceName, out errorDesc);
 
       logger.WriteOutParam(nameof (errorDesc), errorDesc);
-      logger.WriteFuncOut("EDowodPodpiszXML", (object) result);
+      logger.WriteFuncOut("EDowodPodpiszXML", result);
       
       return result;
     }
@@ -138,7 +138,7 @@ namespace dorleNor.Common.Library
     { 
       logger.WriteFuncIn("EDowodPobierzDane");
       logger.WriteInParam(nameof(docToSign), docToSign); 
-      logger.WriteInParam(nameof(withVerifySign), (object) withVerifySign); 
+      logger.WriteInParam(nameof(withVerifySign), withVerifySign); 
       logger.WriteInParam(nameof(driverPath), driverPath);
       logger.WriteInParamAsSHA256(nameof(pin), pin);
       logger.WriteInParam(nameof(deviceName), deviceName);
@@ -154,7 +154,7 @@ namespace dorleNor.Common.Library
       logger.WriteOutParam(nameof(PESEL), PESEL);
       logger.WriteOutParam(nameof(dateOfBirth), dateOfBirth);
       logger.WriteOutParam(nameof(errorDesc), errorDesc); 
-      logger.WriteFuncOut("EDowodPobierzDane", (object) result);
+      logger.WriteFuncOut("EDowodPobierzDane", result);
       return result;
     }
   }

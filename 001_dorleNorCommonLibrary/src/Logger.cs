@@ -62,7 +62,7 @@ namespace dorleNor.Common.Library
                     value = "Skrót HMAC-SHA256 " + string.Concat(new HMACSHA256(kluczSkrotu).ComputeHash(Encoding.UTF8.GetBytes(value)).Select(x => x.ToString("x2")));
                 }
 
-                Writeln("PARAM IN", name, value);
+                Writeln(LoggerPrefix.PARAM_IN, name, value);
             }
         }
 
@@ -70,7 +70,7 @@ namespace dorleNor.Common.Library
         {
             if (Enable)
             {
-                Writeln("PARAM IN", name, value);
+                Writeln(LoggerPrefix.PARAM_IN, name, value);
             }
         }
 
@@ -88,7 +88,7 @@ namespace dorleNor.Common.Library
                     valueBase64 = "Base64 " + Convert.ToBase64String(value);
                 }
 
-                Writeln("PARAM IN", name, valueBase64);
+                Writeln(LoggerPrefix.PARAM_IN, name, valueBase64);
             }
         }
 
@@ -101,7 +101,7 @@ namespace dorleNor.Common.Library
                     value = "Skrót SHA256 " + Utils.ComputeSHA256(Encoding.UTF8.GetBytes(value));
                 }
 
-                Writeln("PARAM OUT", name, value);
+                Writeln(LoggerPrefix.PARAM_OUT, name, value);
             }
         }
 
@@ -109,7 +109,7 @@ namespace dorleNor.Common.Library
         {
             if (Enable)
             {
-                Writeln("PARAM OUT", name, value);
+                Writeln(LoggerPrefix.PARAM_OUT, name, value);
             }
         }
 
@@ -124,7 +124,7 @@ namespace dorleNor.Common.Library
                     valueBase64 = "Base64 " + Convert.ToBase64String(value);
                 }
 
-                Writeln("PARAM OUT", name, valueBase64);
+                Writeln(LoggerPrefix.PARAM_OUT, name, valueBase64);
             }
         }
 
@@ -134,7 +134,7 @@ namespace dorleNor.Common.Library
             {
                 // The bool argument selects the (prefix, info, addDateTime) overload, so the line
                 // is timestamped and has no value quotes.
-                Writeln("FUNC IN", funcName, true);
+                Writeln(LoggerPrefix.FUNC_IN, funcName, true);
             }
         }
 
@@ -144,7 +144,7 @@ namespace dorleNor.Common.Library
             {
                 // Because the result is an object, this uses the name/value overload, adding a
                 // timestamp and a separator line.
-                Writeln("FUNC OUT", funcName, result, true, true);
+                Writeln(LoggerPrefix.FUNC_OUT, funcName, result, true, true);
             }
         }
 
@@ -152,15 +152,15 @@ namespace dorleNor.Common.Library
         {
             if (Enable)
             {
-                Writeln("INFO", info, true);
+                Writeln(LoggerPrefix.INFO, info, true);
             }
         }
 
         public void WriteError(string error)
         {
-            if (this.Enable)
+            if (Enable)
             {
-                this.Writeln("ERROR", error, true);
+                Writeln(LoggerPrefix.ERROR, error, true);
             }
         }
 

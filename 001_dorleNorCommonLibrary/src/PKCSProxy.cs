@@ -26,7 +26,7 @@ namespace dorleNor.Common.Library
 			{
 				return service.SignData(data, certInfo, tokenPin);
 			}
-			catch (Net.Pkcs11Interop.Common.Pkcs11Exception ex)
+			catch (Pkcs11Exception ex)
 				when (ex.RV == CKR.CKR_FUNCTION_FAILED)
 			{
 				// A CKR_FUNCTION_FAILED on the first attempt triggers exactly one more identical

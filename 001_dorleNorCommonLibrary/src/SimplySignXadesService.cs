@@ -581,7 +581,7 @@ namespace dorleNor.Common.Library
 
             // The certificate callback is passed as null, cast to the Func overload; verification
             // is skipped entirely when withVerifySign is false.
-            if (withVerifySign && !Xades.ValidationSign(xmlSign, out errorDesc, true, (Func<X509Certificate2, string>)null))
+            if (withVerifySign && !Xades.ValidationSign(xmlSign, out errorDesc, true, null))
                 return false;
 
             X509Certificate2 certFile = null;
