@@ -138,13 +138,13 @@ namespace AppReg.service.vendor
                 var deviceCert = "";
                 // The certificate text is read as ASCII bytes, so data.Certificate must be a PEM
                 // or other ASCII encoding.
-                var certs = new X509Certificate2(Encoding.ASCII.GetBytes(data.Certificate));
+                var appCert = new X509Certificate2(Encoding.ASCII.GetBytes(data.Certificate));
                 foreach (var file in Directory.GetFiles(unpackDir, "ca_certificate*.bin"))
                 {
                     var cert = new X509Certificate2(Encoding.ASCII.GetBytes(File.ReadAllText(file)));
                     // Comparison is by certificate, not by file name, so a copy installed under
                     // another file name is still recognised.
-                    if (certs.Equals(cert))
+                    if (appCert.Equals(cert))
                     {
                         deviceCert = Path.GetFileName(file);
                         break;

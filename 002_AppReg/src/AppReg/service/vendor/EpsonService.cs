@@ -37,19 +37,19 @@ namespace AppReg.service.vendor
 
         private bool configure(bool install, Device device, InstallData data)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => x == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             ConnectionService connectionService = new ConnectionService(device.Address, "", data.Password);
             string accessToken = DALOffice.Utils.MD5Ex.ComputeMd5String("elvelix_scan_" + data.DeviceId);
             string url = string.Format("https://{0}:{1}/{2}/default", data.ServerAddress, data.ServerSecurePort, data.VendorUrl);
 
-            OpenPlatform.ServerSettings[] ss = new OpenPlatform.ServerSettings[2];
-            AccessControlUserSetting[] ac = new AccessControlUserSetting[10];
+            OpenPlatform.ServerSettings[] serverSettings = new OpenPlatform.ServerSettings[2];
+            AccessControlUserSetting[] userSettings = new AccessControlUserSetting[10];
 
             ConfigurationData configData;
 
             if (install)
             {
-                ss[0] = new OpenPlatform.ServerSettings()
+                serverSettings[0] = new OpenPlatform.ServerSettings()
                 {
                     InitialWebPageURL = url + "/index?id=" + data.DeviceId,
                     RepresentativeWebPageURL = url + "/app-list",
@@ -58,7 +58,7 @@ namespace AppReg.service.vendor
                     NotificationTimeout = 10
                 };
 
-                ac[0] = new AccessControlUserSetting
+                userSettings[0] = new AccessControlUserSetting
                 {
                     UserName = AccessUserName,
                     Password = AccessUserPass,
@@ -67,7 +67,7 @@ namespace AppReg.service.vendor
             }
             else
             {
-                ss[0] = new OpenPlatform.ServerSettings()
+                serverSettings[0] = new OpenPlatform.ServerSettings()
                 {
                     InitialWebPageURL = "",
                     RepresentativeWebPageURL = "",
@@ -76,7 +76,7 @@ namespace AppReg.service.vendor
                     NotificationTimeout = 10
                 };
 
-                ac[0] = new AccessControlUserSetting
+                userSettings[0] = new AccessControlUserSetting
                 {
                     UserName = "",
                     Password = "",
@@ -90,7 +90,7 @@ namespace AppReg.service.vendor
             {
                 ServerConnection = new OpenPlatform.ServerConnection()
                 {
-                    ServerSettings = ss,
+                    ServerSettings = serverSettings,
                     VerifyCertForBrowser = 0,
                     EnableQuotaManagement = 0,
                     DeviceConfigTag = accessToken,
@@ -101,7 +101,7 @@ namespace AppReg.service.vendor
             configData.AccessControlSettings = new AccessControlSettings()
             {
                 AccessControlBasic = 3,
-                AccessControlUserSetting = ac
+                AccessControlUserSetting = userSettings
             };
 
             configData.Services = new Services()

@@ -30,7 +30,7 @@ namespace AppReg.service.vendor
 
         public bool RegisterApp(Device device, InstallData data)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => x == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             WebRequest.RegisterPrefix("https://" + device.Address, new xreglib.utils.WebRequestCreator());
 
             try
@@ -62,7 +62,7 @@ namespace AppReg.service.vendor
 
         public bool RemoveApp(Device device, InstallData data)
         {
-            ServicePointManager.ServerCertificateValidationCallback = (e, n, p, x) => x == SslPolicyErrors.None;
+            ServicePointManager.ServerCertificateValidationCallback = (sender, cert, chain, sslPolicyErrors) => sslPolicyErrors == SslPolicyErrors.None;
             WebRequest.RegisterPrefix("https://" + device.Address, new xreglib.utils.WebRequestCreator());
 
             try
@@ -113,7 +113,7 @@ namespace AppReg.service.vendor
             rec.description = rec.title;
             rec.browserTarget = new BrowserTarget();
             rec.browserTarget.initialPostQueryFormatString = "UserName=$AUTHUSER_USERNAME$";
-            rec.browserTarget.webApplication = new OXPd.Common.WebResource();
+            rec.browserTarget.webApplication = new WebResource();
             rec.browserTarget.webApplication.binding = Binding.GET;
             rec.browserTarget.webApplication.uri = CreateUrl(data);
             rec.id = data.Uuid;
