@@ -140,7 +140,7 @@ namespace dorleNor.Common.Library
             return SignEnvelopeMsg(doc, certToSign, signRefId1, signRefId2, addTimestampMinutes);
         }
 
-        private static SoapNS GetSoapNamescape(XmlDocument doc)
+        private static SoapNS GetSoapNamespace(XmlDocument doc)
         {
             foreach (XmlAttribute attr in doc.DocumentElement.Attributes)
             {
@@ -174,7 +174,7 @@ namespace dorleNor.Common.Library
                 throw new HandledException("Brak klucza prywatnego w przesłanym certyfikacie.");
             }
 
-            SoapNS soapNamespace = GetSoapNamescape(doc);
+            SoapNS soapNamespace = GetSoapNamespace(doc);
 
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
             RegisterNamespaces(nsmgr, soapNamespace);

@@ -392,7 +392,7 @@ namespace dorleNor.Common.Library
 
                 ((XmlDsigExcC14NTransform)securitySignedInfo.SignedInfo.CanonicalizationMethodObject).InclusiveNamespacesPrefixList = ekrnPrefix + " " + soap;
 
-                Reference references = new Reference
+                Reference wsseReference = new Reference
                 {
                     Uri = string.Empty,
                     DigestMethod = SignedXml.XmlDsigSHA1Url
@@ -400,8 +400,8 @@ namespace dorleNor.Common.Library
 
                 // Uses the same inclusive prefix list, so the hash is taken over the canonical
                 // form a verifier computes for the SignedInfo inside the Security header.
-                references.AddTransform(new XmlDsigExcC14NTransform(ekrnPrefix + " " + soap));
-                securitySignedInfo.AddReference(references);
+                wsseReference.AddTransform(new XmlDsigExcC14NTransform(ekrnPrefix + " " + soap));
+                securitySignedInfo.AddReference(wsseReference);
                 securitySignedInfo.ComputeSignature();
 
                 logger.WriteInfo("Przeliczono podpis SecuritySignedInfo");

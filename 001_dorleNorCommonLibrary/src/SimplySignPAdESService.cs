@@ -81,11 +81,11 @@ namespace dorleNor.Common.Library
         {
             // Redirects are not followed, so a 3xx answer is not a success status and ends in the
             // HTTP error branch.
-            var hndl = new HttpClientHandler
+            var handler = new HttpClientHandler
             {
                 AllowAutoRedirect = false
             };
-            using (var httpClient = new HttpClient(hndl))
+            using (var httpClient = new HttpClient(handler))
             {
                 // This sets a process-wide setting that affects every later ServicePointManager
                 // connection, not only this client.
